@@ -1,0 +1,13 @@
+namespace BCMCallLogger.Classes
+{
+    /// <summary>
+    /// An unset field reads as Incoming, not Unknown; reordering renumbers members.
+    /// </summary>
+    public enum CallTypes
+    {
+        Incoming,
+        Outgoing,
+        FromTransfer,
+        Unknown
+    }
+}

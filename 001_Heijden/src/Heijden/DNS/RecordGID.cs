@@ -1,0 +1,22 @@
+using System;
+namespace Heijden.DNS
+{
+	/// <summary>
+	/// Keeps the record data as raw bytes; ToString shows only a placeholder.
+	/// </summary>
+	public class RecordGID : Record
+	{
+		public byte[] RDATA;
+
+		public RecordGID(RecordReader rr)
+		{
+			int rdlength= rr.ReadUInt16(-2);
+			RDATA = rr.ReadBytes(rdlength);
+		}
+
+		public override string ToString()
+		{
+			return String.Format("not-used");
+		}
+	}
+}
