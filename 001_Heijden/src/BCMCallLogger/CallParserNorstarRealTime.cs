@@ -353,7 +353,7 @@ namespace BCMCallLogger
                                 // Now make up a new call for the transferred leg
                                 // We have to make this up because we don't get a G chunk for the transferred call - we just assume
                                 // that it happens immediately
-                                Classes.Call mCall = new Classes.Call();
+                                mCall = new Classes.Call();
 
                                 mCall.Type = Classes.CallTypes.FromTransfer;
                                 mCall.Result = Classes.CallResults.Unknown;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Drawing.Printing;
 using System.IO;
 using System.Diagnostics;
-using PelroBexCommon;
 
 namespace BCMCallLogger
 {
