@@ -2146,6 +2146,8 @@ namespace BCMCallLogger
 					appSettings.DatabaseType = f._dbType;
 					appSettings.DatabasePath = f._connectionString;
 					appSettings.Save();
+					mDatabase = appSettings.DatabasePath;
+					mDatabaseType = appSettings.DatabaseType;
 				}
 			}
 		}

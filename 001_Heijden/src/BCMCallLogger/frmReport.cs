@@ -335,7 +335,7 @@ namespace BCMCallLogger
             {
                 // The two parameters carry the same value. Some providers bind parameters by
                 // position, so each placeholder needs its own entry.
-                strcmd.Append(" and (CalledID like @lookupCalled OR CallerID like @lookupCaller)");
+                strcmd.Append(" and (CalledID like ? OR CallerID like ?)");
                 // Wildcards on both sides make this a substring match. For example, "1234" finds
                 // "0201234567".
                 AddParameter(cmd, "@lookupCalled", "%" + mLookupNumber.Trim() + "%");
@@ -344,7 +344,7 @@ namespace BCMCallLogger
 
             if (mStation != null && mStation != "")
             {
-                strcmd.Append(" and Stn = @station");
+                strcmd.Append(" and Stn = ?");
                 AddParameter(cmd, "@station", mStation);
             }
 
