@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using PelroBex.Util.Sql;
 
 namespace PelroBex.Util
 {

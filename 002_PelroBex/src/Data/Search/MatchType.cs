@@ -71,6 +71,11 @@ namespace PelroBex.Data.Search
 		/// <summary>
 		/// Inject a literal string directly into the compound where clause (TorneniaQueryStatement).
 		/// </summary>
-		LiteralStatement = 12
+		LiteralStatement = 12,
+
+		/// <summary>
+		/// No match type a datasource can express; a term with it is refused.
+		/// </summary>
+		Invalid = -1
 	}
 }

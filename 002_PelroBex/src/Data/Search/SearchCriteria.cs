@@ -1,6 +1,5 @@
 using System;
 using PelroBex.Data.Search.Sql;
-using PelroBex.Design;
 using System.Collections;
 using System.Configuration;
 using System.Xml;

@@ -1,7 +1,6 @@
 using System.Data;
 using PelroBex.Data.Search;
 using PelroBex.Data.Search.Xml;
-using PelroBex.Data.Entities;
 using PelroBex.Data.Xml;
 using System.Xml;
 using System.Text;

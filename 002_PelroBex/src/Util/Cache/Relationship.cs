@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using PelroBex.Data.Search;
 
-using NUnit.Framework;
 
 namespace PelroBex.Util.Cache
 {

@@ -7,7 +7,6 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using PelroBex.Data;
 using PelroBex.Data.Search;
-using PelroBex.Util.Sql.Drivers;
 
 namespace PelroBex.Util.Cache
 {

@@ -8,7 +8,6 @@ using System.Web;
 using System.Configuration.Provider;
 
 using PelroBex.Util;
-using PelroBex.Util.Xml;
 using PelroBex.Util.Http;
 
 namespace PelroBex.Util.Drawing

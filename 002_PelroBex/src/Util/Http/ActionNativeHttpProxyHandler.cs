@@ -27,7 +27,7 @@ namespace PelroBex.Util.Http {
             context.Response.ClearHeaders();
             context.Response.ClearContent();
 
-            RobustHttpResponse response = HttpHelper.RobustHttpRequest(new Uri("http://forums.partner.example/" + path), context.Request.HttpMethod, "text/html", null, null, null, null);
+            RobustHttpResponse response = HttpHelper.RobustHttpRequest(new Uri("http://forums.partner.example/" + path), context.Request.HttpMethod, "text/html", null, null, null, null, HttpHelper.DEFAULT_TIMEOUT, new HttpUploadFile[0], null);
 
             Dictionary<string, string> headers = new Dictionary<string, string>();
 

@@ -58,7 +58,7 @@ namespace PelroBex.Util.Performance
 
             if(originatingHost != null) criteria.Add(new SearchTerm("originatingHost", originatingHost));
             if(originatingClass != null) criteria.Add(new SearchTerm("originatingClass", originatingClass));
-            if(context != null) criteria.Add(new SearchTerm("context", context, fuzzyContext ? MatchType.FuzzyStart : MatchType.Literal));
+            if(context != null) criteria.Add(new SearchTerm("context", context, fuzzyContext ? MatchType.Like : MatchType.StrictEquality));
             if(counter != null) criteria.Add(new SearchTerm("counter", counter));
 
             // The last flush time anchors time windows, so readings still in the buffer never

@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
-using PelroBex.Util.Data;
 using PelroBex.Util.Performance;
 using PelroBex.Util.Settings;
-using PelroBex.Util.Interpreter;
 
 namespace PelroBex.Util.Performance
 {

@@ -6,7 +6,6 @@ using System.Web.Services.Description;
 using System.Web.Services.Protocols;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using PelroBex.Data.Entities;
 using PelroBex.Data.Search;
 using PelroBex.Data.Query;
 using PelroBex.Util.Cache;

@@ -106,7 +106,7 @@ namespace PelroBex.Data.Search.Xml
 				string xpath = term.Identifier + " " + SearchTerm.MATCH_TYPES[(int)term.MatchType];
 				// if it's either equal or strict inequality, then write the value as a string literal, since
 				// they both involve text, where the value would need quotes.
-				return term.MatchType == MatchType.Equal || term.MatchType == MatchType.StrictInequality ?
+				return term.MatchType == MatchType.StrictEquality || term.MatchType == MatchType.StrictInequality ?
 					xpath + " " + ToXPathLiteral(Convert.ToString(term.NormalisedValue)) : xpath + " " + term.NormalisedValue;
 			}
 			else

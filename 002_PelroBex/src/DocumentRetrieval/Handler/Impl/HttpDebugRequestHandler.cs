@@ -11,8 +11,6 @@ using PelroBex.DocumentRetrieval.Handler;
 using PelroBex.DocumentRetrieval.Document;
 using PelroBex.Util.Settings;
 using PelroBex.DocumentRetrieval.Document.Impl;
-using PelroBex.DocumentRetrieval.Security;
-using Server=PelroBex.DocumentRetrieval.Server;
 
 namespace PelroBex.DocumentRetrieval.Handler.Impl
 {

@@ -7,7 +7,6 @@ using System.Diagnostics;
 
 using PelroBex.DocumentRetrieval.Document;
 using PelroBex.DocumentRetrieval.Document.Impl;
-using PelroBex.Resources.WebControls;
 
 namespace PelroBex.Util.Templating.Virtualisation
 {
@@ -52,7 +51,7 @@ namespace PelroBex.Util.Templating.Virtualisation
         	// Cuts by prefix length only, so the path must be rooted and begin with the folder:
         	// "/tornenia/a.ascx" gives "a.ascx".
         	string docPath = path.Substring(DOCUMENT_ROOT.Length);
-            return mSource.GetDocument("resource://GalnoMex/PelroBex.Resources.WebControls." + docPath).Render();
+            return mSource.GetDocument(("resource://GalnoMex/PelroBex.Resources.WebControls." + docPath).ToCharArray()).Render(null);
         }
 
         public override bool DirectoryExists(string path)

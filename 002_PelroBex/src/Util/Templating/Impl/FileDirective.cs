@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Web;
+
+namespace PelroBex.Util.Templating.Impl {
+	/// <summary>
+	/// cdp:File file="name": the contents of the file, found from the current request's page when
+	/// there is one, else from the application's folder.
+	/// </summary>
+	public class FileDirective : ConditionalDirective
+	{
+		public FileDirective() {}
+
+		public String ParseDirective(Dictionary<String, String> arguments, StringBuilder include, long includeStart) {
+			if (!arguments.ContainsKey("file") || arguments["file"].Length == 0)
+				throw new ArgumentException("a file argument is required");
+			string file = arguments["file"];
+			string path = HttpContext.Current != null
+				? HttpContext.Current.Server.MapPath(file)
+				: Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
+			return File.ReadAllText(path);
+		}
+	}
+}
