@@ -24,9 +24,9 @@ namespace PelroBex.Util.Cache.Test
 
 		public Relationship GetUncachedRelationship(SearchCriteria criteria) {
 			// Only the first term is read, and it throws if the criteria has no terms. Its
-			// normalised value must unbox to a long.
+			// normalised value must be a whole number.
 			SearchTerm term = criteria.GetTerms()[0];
-			long nval = (long)term.NormalisedValue;
+			long nval = Convert.ToInt64(term.NormalisedValue);
 			// A value of 0 yields ids 1 to 6 with relevance falling from 100 to 50 in steps of 10.
 			// Any other value yields an empty relationship.
 			return new Relationship(criteria,nval==0 ? new long[]{1,2,3,4,5,6}:new long[0],nval==0 ? new short[]{100,90,80,70,60,50}:new short[0],nval==0 ? new DateTime[]{DateTime.Now,DateTime.Now,DateTime.Now,DateTime.Now,DateTime.Now,DateTime.Now}:new DateTime[0]);
