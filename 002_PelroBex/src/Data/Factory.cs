@@ -637,7 +637,7 @@ namespace PelroBex.Data {
                 object result = command.ExecuteScalar();
                 // The scalar is unboxed as int, so a driver that returns a long or decimal count
                 // throws InvalidCastException here, and a DBNull result counts as 0.
-                return (int)(result == DBNull.Value ? 0 : result);
+                return result == DBNull.Value ? 0 : Convert.ToInt64(result);
             } catch (System.Data.Common.DbException dbe) {
                 throw new FactoryActionFailureException("An exception occurred running " +
                     "the following SQL:\n\t" + command.CommandText, dbe);

@@ -203,16 +203,15 @@
           // is chosen, and the properties are bound to match it.
           command.CommandText = mScheme.CreateNumericBindings( GetDml( "Add", idToUse > 0 ) );
 
+          // Modified is not bound: the Add DML sets it with the database's own clock, as Write does.
           BindProperties(command, cacheable, idToUse > 0);
-          // Modified is bound separately because BindProperties always skips it.
-          mScheme.AddParameter( command, this.FactoryConfiguration.MappingHints.Modified, cacheable.Modified );
 
           if( command.Connection.State != ConnectionState.Open )
             command.Connection.Open();
 
           // This rewrite runs before either branch so that the identity query text is replaced
           // whatever the scheme.
-          command.CommandText = command.CommandText.Replace( " SELECT @@identity id", "; SELECT LAST_INSERTED_ID()" );
+          command.CommandText = command.CommandText.Replace( " SELECT @@identity id", "; SELECT LAST_INSERT_ID()" );
           if( idToUse > 0 )
           {
             // The ID parameter is bound after every other parameter, so the DML must expect it in
@@ -244,9 +243,8 @@
               // query sees the insert just made.
               IDbCommand command2 = conn.CreateCommand();
               command2.CommandText = GetDml( "LastInsertedId" );
-              // The scalar is unboxed directly, so the provider must return a 64-bit integer or
-              // the cast throws.
-              idReturned = (long)command2.ExecuteScalar();
+              // Providers return the id as whatever integer or decimal type they use.
+              idReturned = Convert.ToInt64(command2.ExecuteScalar());
             }
             else
             {

@@ -57,7 +57,7 @@ namespace PelroBex.Data.Scheme {
 			q.Replace("WITH (NOLOCK)", "");
 			q.Replace(" SELECT @@identity id", "");
 			q.Replace(" SELECT @@identity", "");
-			q.Replace("SELECT @@identity", "SELECT LAST_INSERTED_ID()");
+			q.Replace("SELECT @@identity", "SELECT LAST_INSERT_ID()");
 			return q.ToString();
 		}
 

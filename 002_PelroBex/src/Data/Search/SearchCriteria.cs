@@ -87,6 +87,7 @@ namespace PelroBex.Data.Search {
 		/// <param name="broker">The broker with which this criteria is associated.</param>
 		/// <param name="dmlName">The name of the criteria.</param>
 		public SearchCriteria(CachingBroker broker, string dmlName) {
+			mName = dmlName;
 		}
 
 		/// <summary>
