@@ -25,6 +25,8 @@ namespace PelroBex.Data
         protected const string DBTYPE_MEDIUMINT = "mediumint";
         ///<summary>DB type representing a byte</summary>
         protected const string DBTYPE_TINYINT = "tinyint";
+        ///<summary>DB type representing a long (MySQL)</summary>
+        protected const string DBTYPE_BIGINT = "bigint";
         ///<summary>DB type representing a decimal</summary>
         protected const string DBTYPE_DECIMAL = "decimal";
         ///<summary>DB type representing an int</summary>
@@ -247,10 +249,9 @@ namespace PelroBex.Data
             int index = 0;
             foreach(SearchTerm term in criteria.GetTerms())
             {
-                // Terms with no value are skipped, and so are IS NULL matches, which need no bind.
-                // The query text must likewise hold no placeholder for them, or later values shift
+                // Only terms whose text holds a "?" are bound; any other would shift later values
                 // by one position.
-                if(term.NormalisedValue != null && term.MatchType != MatchType.IsNull)
+                if(term.RendersBind)
                 {
                     AddParameter(command, "value-"+ ++index, term.NormalisedValue);
                 }
@@ -654,6 +655,10 @@ namespace PelroBex.Data
                     else if(reader.GetDataTypeName(reader.GetOrdinal(ordinal)) == DBTYPE_DECIMAL)//We need to check for this, because MySQL returns a decimal for SUM() and AVG()
                     {
                         return (int)reader.GetDecimal(reader.GetOrdinal(ordinal));
+                    }
+                    else if(reader.GetDataTypeName(reader.GetOrdinal(ordinal)) == DBTYPE_BIGINT)//MySQL returns a bigint for COUNT()
+                    {
+                        return checked((int)reader.GetInt64(reader.GetOrdinal(ordinal)));
                     }
                     // Any other type, including 64-bit columns, must be accepted by the reader's
                     // GetInt32 or an InvalidCastException is raised.

@@ -97,10 +97,12 @@ namespace PelroBex.Data {
 
             lock (FactoryConfiguration)
             {
-                if (FactoryConfiguration.Dml.ContainsKey(function)) {
+                // The Add that includes the id is kept apart from the one that doesn't.
+                string key = includeIdInAdd ? function + "WithId" : function;
+                if (FactoryConfiguration.Dml.ContainsKey(key)) {
                     // A template held in Dml, whether configured or generated earlier, is used as
-                    // it is, so includeIdInAdd has no effect once "Add" is cached.
-                    return FactoryConfiguration.Dml[function];
+                    // it is.
+                    return FactoryConfiguration.Dml[key];
                 } if (FactoryConfiguration.ProvidesClass == null) {
                     throw new ConfigurationErrorsException(
                         "Cannot automatically generate DML \"" + function + "\" " +
@@ -209,7 +211,7 @@ namespace PelroBex.Data {
 
                 // The generated template is cached, so it is built only once for each function
                 // name.
-                FactoryConfiguration.Dml.Add(function, ret);
+                FactoryConfiguration.Dml.Add(key, ret);
             }
 
             return ret;

@@ -214,9 +214,7 @@
           command.CommandText = command.CommandText.Replace( " SELECT @@identity id", "; SELECT LAST_INSERT_ID()" );
           if( idToUse > 0 )
           {
-            // The ID parameter is bound after every other parameter, so the DML must expect it in
-            // that position under numeric bindings.
-            mScheme.AddParameter( command, this.FactoryConfiguration.MappingHints.Id, idToUse );
+            // BindProperties has bound the id in its property's place, as the DML lists it.
             int rowsUpdated = command.ExecuteNonQuery();
 
             // A count of -1 means the provider did not report affected rows, and it is accepted

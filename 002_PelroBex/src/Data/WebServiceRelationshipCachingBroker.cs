@@ -204,7 +204,10 @@ namespace PelroBex.Data {
         }
         public virtual Cacheable Add(Cacheable cacheable) {
             if (cacheable.Id > 0) {
-                Cacheable addedCacheable = (Cacheable) (object) Get(cacheable.Id);
+                Cacheable addedCacheable = null;
+                // Get throws for an id the datasource doesn't hold yet: that one is added.
+                try { addedCacheable = (Cacheable) (object) Get(cacheable.Id); }
+                catch (GetsReturnedIncorrectNumberException) { }
                 if (addedCacheable != null) return addedCacheable;
             }
             Factory factory = GetFactory();

@@ -121,10 +121,11 @@ namespace PelroBex.Data.Pool {
 					return CreateConnection();
 				} else {
 					Trace.WriteLine("Maximum pool size of "+mMaximumPoolSize+" reached for "+mName+", but no free connections are available. I'll idle for "+mWaitOnNoFree+" milliseconds before trying once more. I'll fail otherwise.", "PelroBex.Data.Pool.ConnectionPool");
-					long timeLimit = DateTime.Now.Millisecond+mWaitOnNoFree;
-					while (mFreeConnections.Count >= mMaximumPoolSize && timeLimit > DateTime.Now.Millisecond)
-						Thread.Sleep(100);
-					return CreateConnection();
+					DateTime timeLimit = DateTime.Now.AddMilliseconds(mWaitOnNoFree);
+					// Waiting releases the lock, so a connection can be handed back meanwhile.
+					while (mFreeConnections.Count == 0 && timeLimit > DateTime.Now)
+						Monitor.Wait(mPoolLock, 100);
+					return mFreeConnections.Count > 0 ? GetConnection() : CreateConnection();
 				}
 			}
 		}
@@ -167,9 +168,11 @@ namespace PelroBex.Data.Pool {
 			if ((connection.Connection.State == ConnectionState.Closed) || (mAllConnections.Count > mMaximumPoolSize))
 				DestroyConnection(connection);
 			else {
-				lock (mPoolLock)
+				lock (mPoolLock) {
 					if (!mFreeConnections.Contains(connection))
 						mFreeConnections.Add(connection);
+					Monitor.PulseAll(mPoolLock);
+				}
 			}
 		}
 

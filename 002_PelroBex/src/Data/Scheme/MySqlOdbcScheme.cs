@@ -21,8 +21,8 @@ namespace PelroBex.Data.Scheme {
 		}
 
 		/// <summary>
-		/// One positional "value" parameter is added per term that has a value and is not an IsNull
-		/// match. The order must match the ? placeholders in the query.
+		/// One positional "value" parameter is added per term whose text holds a "?". The order
+		/// must match the ? placeholders in the query.
 		/// </summary>
 		public override void Bind(IDbCommand command, SearchCriteria criteria) {
 			SearchTerm term;
@@ -30,9 +30,8 @@ namespace PelroBex.Data.Scheme {
 
 			for(int i=0; i<terms.Length; i++) {
 				term=terms [ i ];
-				if(term.NormalisedValue!=null)
-					if(term.MatchType!=MatchType.IsNull)
-						AddParameter(command, "value", term.NormalisedValue);
+				if(term.RendersBind)
+					AddParameter(command, "value", term.NormalisedValue);
 			}
 		}
 

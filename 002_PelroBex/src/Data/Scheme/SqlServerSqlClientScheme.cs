@@ -149,9 +149,8 @@ namespace PelroBex.Data.Scheme
 		{
 			for( int i = 0; i < criteria.GetTerms().Length; i++ )
 			{
-				if( criteria.GetTerms()[i].NormalisedValue != null )
-					if( criteria.GetTerms()[i].MatchType != MatchType.IsNull )
-						AddParameter( command, "@" + i, criteria.GetTerms()[i].NormalisedValue );
+				if( criteria.GetTerms()[i].RendersBind )
+					AddParameter( command, "@" + i, criteria.GetTerms()[i].NormalisedValue );
 			}
 		}
 

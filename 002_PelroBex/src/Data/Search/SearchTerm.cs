@@ -213,13 +213,17 @@ namespace PelroBex.Data.Search
 		/// "SOME_COLUMN = ?" part of a WHERE "SOME_COLUMN = ?" statement.</returns>
 		public virtual string GetTermAsDelimiter( int i )
 		{
-			if ( mMatchType == MatchType.IsNull )
+			if ( mMatchType == MatchType.IsNull || mMatchType == MatchType.IsNotNull )
 				return 
 					mIdentifier + 
 					' ' + 
 					MATCH_TYPES[ (int)mMatchType ];
 			else if ( mMatchType == MatchType.LiteralStatement )
 				return mIdentifier;
+			else if ( mMatchType == MatchType.CaseInsensitive )
+				return "LOWER(" + mIdentifier + ") = LOWER(" + ( Bound ? "?" : NormalisedValue ) + ")";
+			else if ( mMatchType == MatchType.In )
+				return mIdentifier + " IN (" + ( Bound ? "?" : NormalisedValue ) + ")";
 			else
 				return mIdentifier + ' ' + MATCH_TYPES[ (int)mMatchType ] + " " + ( Bound ? "?" : NormalisedValue );
 		}
@@ -308,6 +312,18 @@ namespace PelroBex.Data.Search
 			set
 			{
 				mRelevancy = value;
+			}
+		}
+
+		/// <summary>
+		/// Whether GetTermAsDelimiter puts a "?" for this term's value, which must then be bound.
+		/// </summary>
+		public bool RendersBind
+		{
+			get
+			{
+				return NormalisedValue != null && Bound && mMatchType != MatchType.IsNull
+					&& mMatchType != MatchType.IsNotNull && mMatchType != MatchType.LiteralStatement;
 			}
 		}
 

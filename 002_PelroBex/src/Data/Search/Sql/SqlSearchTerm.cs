@@ -209,10 +209,14 @@ namespace PelroBex.Data.Search.Sql
 			{
 				return "UPPER(" + mIdentifier + ") " + MATCH_TYPES[0] + " UPPER(" + (Bound ? "?" : NormalisedValue) + ")";
 			}
-			else if (MatchType == MatchType.IsNull)
+			else if (MatchType == MatchType.IsNull || MatchType == MatchType.IsNotNull)
 			{
 				// IS NULL style terms take no value.
 				return mIdentifier + ' ' + MATCH_TYPES[(int)mMatchType];
+			}
+			else if (MatchType == MatchType.In)
+			{
+				return mIdentifier + " IN (" + (Bound ? "?" : NormalisedValue) + ")";
 			}
 			else if (MatchType == MatchType.LiteralStatement)
 			{

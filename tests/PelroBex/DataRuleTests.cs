@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using NUnit.Framework;
+using PelroBex.Data;
+using PelroBex.Data.Pool;
+using PelroBex.Data.Query;
+using PelroBex.Data.Scheme;
+using PelroBex.Data.Search;
+using PelroBex.Data.Search.Sql;
+using PelroBex.Util.Cache;
+
+namespace Tests.PelroBex
+{
+    /// <summary>
+    /// The rules the data jobs rest on: binding that follows the rendered SQL, add with a new
+    /// id, ranges, the caches, pool limits, sequences and query statistics.
+    /// </summary>
+    [TestFixture, NonParallelizable]
+    public class DataRuleTests
+    {
+        private static ItemBroker MariaDb { get { return ItemBroker.Named("Default"); } }
+        private static ItemBroker Sqlite { get { return ItemBroker.Named("Sqlite"); } }
+
+        [SetUp]
+        public void EmptyTables()
+        {
+            new DataTests("Default").EmptyTables();
+            new DataTests("Sqlite").EmptyTables();
+        }
+
+        private static long[] Search(ItemBroker broker, params SearchTerm[] terms)
+        {
+            SearchCriteria criteria = new SqlSearchCriteria(broker, "ByName");
+            foreach (SearchTerm term in terms)
+                criteria.Add(term);
+            return broker.GetUncachedRelationship(criteria).Relations;
+        }
+
+        [Test]
+        public void EachMatchTypeBindsOnlyTheValuesItRenders()
+        {
+            Item a = (Item)MariaDb.Add(new Item("Alpha", 1));
+            Item b = (Item)MariaDb.Add(new Item("beta", 2));
+            Item c = (Item)MariaDb.Add(new Item("gamma", 3));
+            Assert.AreEqual(new long[0], Search(MariaDb, new SqlSearchTerm("Name", "x", MatchType.IsNull), new SqlSearchTerm("Quantity", 2, MatchType.StrictEquality)));
+            Assert.AreEqual(new[] { b.Id, c.Id }, Search(MariaDb, new SqlSearchTerm("Name", "x", MatchType.IsNotNull), new SqlSearchTerm("Quantity", 1, MatchType.ExclusiveMinimum)));
+            Assert.AreEqual(new[] { a.Id }, Search(MariaDb, new SqlSearchTerm("Name", "ALPHA", MatchType.CaseInsensitive)));
+            Assert.AreEqual(new[] { c.Id }, Search(MariaDb, new SqlSearchTerm("Quantity", 3, MatchType.In)));
+            Assert.AreEqual(new[] { c.Id }, Search(MariaDb, new SqlSearchTerm("Name", "gam%", MatchType.Like)));
+            SearchTerm literal = new SqlSearchTerm("Quantity > 1", "ignored", MatchType.LiteralStatement);
+            Assert.AreEqual(new[] { c.Id }, Search(MariaDb, literal, new SqlSearchTerm("Name", "gamma", MatchType.StrictEquality)));
+        }
+
+        [Test]
+        public void AddWithANewIdInsertsIt()
+        {
+            Item item = new Item("fixed", 7);
+            item.Id = 500;
+            Item added = (Item)MariaDb.Add(item);
+            Assert.AreEqual(500, added.Id);
+            Assert.AreEqual("fixed", MariaDb.Get(500).Name);
+            Assert.AreEqual(500, ((Item)MariaDb.Add(item)).Id, "an existing id is returned, not added again");
+            Assert.AreEqual(1, MariaDb.GetUncachedRelationship(SearchCriteria.GetSearchCriteria(MariaDb, "AtLeast", 0)).Relations.Length);
+        }
+
+        [Test]
+        public void GetsBeyondTheBindLimitUseRanges()
+        {
+            List<long> ids = new List<long>();
+            for (int i = 0; i < 130; i++)
+                ids.Add(Sqlite.Add(new Item("n" + i, i)).Id);
+            Item[] items = Sqlite.Gets(ids.ToArray());
+            Assert.AreEqual(130, items.Length);
+            CollectionAssert.AreEquivalent(ids, items.Select(i => i.Id));
+
+            List<Range> ranges = new List<Range>();
+            long[] rest = RangeHelper.FindSequentialSeriesFromUnorderedRange(new long[] { 9, 3, 1, 2, 3, 20, 10, 11, 12 }, 3, ref ranges);
+            CollectionAssert.AreEqual(new long[] { 20 }, rest);
+            Assert.AreEqual(new[] { 1L, 9L }, ranges.Select(r => r.StartPoint).ToArray());
+            Assert.AreEqual(new[] { 3, 4 }, ranges.Select(r => r.RangeLength).ToArray());
+        }
+
+        [Test]
+        public void CachedObjectsStayUntilUnloaded()
+        {
+            Item item = (Item)MariaDb.Add(new Item("old", 1));
+            SearchCriteria byName = SearchCriteria.GetSearchCriteria(MariaDb, "ByName", "new");
+            Assert.AreEqual(0, MariaDb.GetRelationship(byName).Relations.Length);
+            Support.Execute("update item set Name = 'new' where id = " + item.Id);
+            Assert.AreEqual("old", MariaDb.Get(item.Id).Name);
+            Assert.AreEqual(0, MariaDb.GetRelationship(byName).Relations.Length);
+
+            MariaDb.Unload(item);
+            MariaDb.UnloadRelationship(byName);
+            Assert.AreEqual("new", MariaDb.Get(item.Id).Name);
+            Assert.AreEqual(1, MariaDb.GetRelationship(byName).Relations.Length);
+        }
+
+        [Test]
+        public void PoolWaitsForAReleasedConnectionThenGivesUp()
+        {
+            ConnectionPool pool = ConnectionPool.Instance("Pool");
+            AbstractedDatasourceDbConnection first = pool.GetConnection();
+            first.Open();
+            ThreadPool.QueueUserWorkItem(s => { Thread.Sleep(200); first.Dispose(); });
+            Stopwatch watch = Stopwatch.StartNew();
+            AbstractedDatasourceDbConnection second = pool.GetConnection();
+            Assert.AreSame(first, second);
+            Assert.Less(watch.ElapsedMilliseconds, 450);
+
+            watch.Restart();
+            Assert.Throws<EmptyPoolException>(() => pool.GetConnection());
+            Assert.GreaterOrEqual(watch.ElapsedMilliseconds, 450);
+            second.Dispose();
+        }
+
+        [Test]
+        public void SequencesCountUpAndQueriesAreProfiled()
+        {
+            Support.Execute("delete from sequence", "insert into sequence (name, nextId) values ('order', 1)");
+            Factory factory = new MappingDbFactory(MariaDb.FactoryConfiguration);
+            using (IDbConnection con = ConnectionProvider.Instance().GetConnection("MariaDb"))
+            {
+                Assert.AreEqual(2, Autonumber.NextSequenceValue(factory, con, "order"));
+                Assert.AreEqual(3, Autonumber.NextSequenceValue(factory, con, "order"));
+                Assert.Throws<FactoryActionFailureException>(() => Autonumber.NextSequenceValue(factory, con, "none"));
+            }
+
+            Item item = (Item)MariaDb.Add(new Item("x", 1));
+            QueryAnalyser.Instance().Flush();
+            MariaDb.UnloadAll();
+            MariaDb.Get(item.Id);
+            MariaDb.UnloadAll();
+            MariaDb.Get(item.Id);
+            QueryStat gets = QueryAnalyser.Instance().GetStats().Single(q => q.Query.StartsWith("SELECT id, modified, Name, Quantity FROM item"));
+            Assert.AreEqual(2, gets.Invocations);
+        }
+
+        [Test]
+        public void IntegerReadersAcceptWhatMariaDbReturns()
+        {
+            MySqlOdbcScheme scheme = new MySqlOdbcScheme("MariaDb");
+            using (IDbConnection con = ConnectionProvider.Instance().GetConnection("MariaDb"))
+            {
+                IDbCommand cmd = con.CreateCommand();
+                cmd.CommandText = "SELECT COUNT(*) c, SUM(2) s, CAST(5 AS SIGNED) b";
+                using (IDataReader r = cmd.ExecuteReader())
+                {
+                    r.Read();
+                    Assert.AreEqual(1, scheme.GetInt32(r, "c"));
+                    Assert.AreEqual(2, scheme.GetInt64(r, "s"));
+                    Assert.AreEqual(5, scheme.GetInt32(r, "b"));
+                }
+            }
+        }
+    }
+}
