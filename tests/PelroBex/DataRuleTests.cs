@@ -98,6 +98,12 @@ namespace Tests.PelroBex
             MariaDb.UnloadRelationship(byName);
             Assert.AreEqual("new", MariaDb.Get(item.Id).Name);
             Assert.AreEqual(1, MariaDb.GetRelationship(byName).Relations.Length);
+
+            // the hit and the miss fall in one second's statistic
+            Thread.Sleep(1100);
+            CacheMonitorStatistic recent = Cache.Instance(MariaDb).GetAggregatedLastNSeconds(3);
+            Assert.GreaterOrEqual(recent.Hits, 1);
+            Assert.GreaterOrEqual(recent.Misses, 1);
         }
 
         [Test]

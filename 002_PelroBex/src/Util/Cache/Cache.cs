@@ -84,7 +84,7 @@ namespace PelroBex.Util.Cache {
             System.Diagnostics.Trace.WriteLine("Unloading #" + StringHelper.ToString(ids) + " from " + this.mBroker + " cache.", "PelroBex.Util.Cache.Cache");
 #endif
             lock (mCache)
-                foreach (int id in ids) {
+                foreach (long id in ids) {
                     mCacheKeys.Remove(id);
                     mCache.Remove(id);
                     mCacheTtl.Remove(id);

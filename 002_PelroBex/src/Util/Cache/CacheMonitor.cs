@@ -43,6 +43,8 @@ namespace PelroBex.Util.Cache {
 					monitorData.Hits += hits;
 					monitorData.Misses += misses;
 					monitorData.FetchTime += fetchTime;
+					// The statistic is a struct: the updated copy goes back into the list.
+					mMonitorData[0] = monitorData;
 				} else {
 					mMonitorData.Insert(0, new CacheMonitorStatistic(now, hits,  misses, fetchTime));
 					if (mMonitorData.Count > RETAINED_HISTORY_SIZE)

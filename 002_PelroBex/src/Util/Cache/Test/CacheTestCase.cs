@@ -143,10 +143,9 @@ namespace PelroBex.Util.Cache.Test {
 		[Test]
 		public void TestDetachedGets() {
 			Cache.Instance(RelationshipCachingBrokerImpl.Instance()).UnloadAll();
-			// The detached fetch returns before the entry is stored, and the entry appears within
-			// 100 ms.
+			// The detached fetch stores the entry from a thread of its own within 100 ms.
 			Cache.Instance(RelationshipCachingBrokerImpl.Instance()).GetsDetached(new long[] { 1 });
-			Assert.IsFalse(Cache.Instance(RelationshipCachingBrokerImpl.Instance()).Contains(1));
+			// That thread may already be done here, so only its result is checked.
 			Thread.Sleep(100);
 			Assert.IsTrue(Cache.Instance(RelationshipCachingBrokerImpl.Instance()).Contains(1));
 		}
@@ -155,7 +154,7 @@ namespace PelroBex.Util.Cache.Test {
 		public void TestDetachedGetRelationship() {
 			RelationshipCache.Instance(RelationshipCachingBrokerImpl.Instance()).UnloadAll();
 			RelationshipCache.Instance(RelationshipCachingBrokerImpl.Instance()).GetRelationshipDetached(mCriteria);
-			Assert.IsFalse(RelationshipCache.Instance(RelationshipCachingBrokerImpl.Instance()).Contains(mCriteria));
+			// As above: the detached get may already be done here.
 			Thread.Sleep(100);
 			Assert.IsTrue(RelationshipCache.Instance(RelationshipCachingBrokerImpl.Instance()).Contains(mCriteria));
 		}
