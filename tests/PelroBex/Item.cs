@@ -42,3 +42,26 @@ namespace Tests.PelroBex
         }
     }
 }
+
+namespace Tests.PelroBex
+{
+    /// <summary>
+    /// An entity kept in an XML file (connection "Xml"); XML values are text, so its fields are.
+    /// </summary>
+    public class Note : Cacheable
+    {
+        public long Id { get; set; }
+        public DateTime Modified { get; set; }
+        public string Title { get; set; }
+    }
+
+    public class NoteBroker : WebServiceRelationshipCachingBroker<Note>
+    {
+        public NoteBroker() { }
+
+        public NoteBroker(string name)
+        {
+            mName = name;
+        }
+    }
+}

@@ -143,7 +143,8 @@ namespace PelroBex.Data.Xml
             {
                 // The "=NULL" suffix makes CreateNode find or create the parent path while leaving
                 // its text untouched.
-                XmlNode parent = CreateNode(mConnection.GetSource().DocumentElement,
+                // The parent path is absolute, so it is followed from the document itself.
+                XmlNode parent = CreateNode(mConnection.GetSource(),
                     query.ParentName + "=NULL");
 
                 // Create the object element in the top-level element.
@@ -243,9 +244,10 @@ namespace PelroBex.Data.Xml
                 XmlNode node = mConnection.GetSource().SelectSingleNode(query.XPath);
                 if (node != null)
                 {
-                    // RemoveAll clears the node's children and attributes, but the element itself
-                    // stays in its parent. If no node matches, the method returns null.
-                    node.RemoveAll();
+                    // The element is taken out of its parent. If no node matches, the method
+                    // returns null.
+                    node.ParentNode.RemoveChild(node);
+                    mCmd.Invalidate();
                     return node.CreateNavigator();
                 }
             }
@@ -277,8 +279,10 @@ namespace PelroBex.Data.Xml
             return nodes;
         }
 
+        /// <summary>
+        /// Commands run at once, so there is nothing to cancel.
+        /// </summary>
         public void Cancel() {
-			throw new Exception("The method or operation is not implemented.");
 		}
 		
 		public string CommandText {
@@ -290,14 +294,18 @@ namespace PelroBex.Data.Xml
 			}
 		}
 		
+		/// <summary>
+		/// Kept for callers that set it; the in-memory document doesn't time out.
+		/// </summary>
 		public int CommandTimeout {
 			get {
-				throw new Exception("The method or operation is not implemented.");
+				return mCommandTimeout;
 			}
 			set {
-				throw new Exception("The method or operation is not implemented.");
+				mCommandTimeout = value;
 			}
 		}
+		protected int mCommandTimeout;
 		
 		public CommandType CommandType {
 			get {
@@ -337,8 +345,15 @@ namespace PelroBex.Data.Xml
             return new XmlReader(ExecuteQuery());
 		}
 		
+		/// <summary>
+		/// For a "[" gets, how many elements it found; for any other command, the text of its
+		/// result.
+		/// </summary>
 		public object ExecuteScalar() {
-            return ExecuteQuery();
+            XPathNavigator result = ExecuteQuery();
+            if (new XmlQuery(mCommandText).Command == XmlQuery.XmlQueryCommand.Gets)
+                return (long)result.Select("*").Count;
+            return result == null ? null : result.Value;
 		}
 		
 		public IDataParameterCollection Parameters {

@@ -41,7 +41,10 @@ namespace PelroBex.Data.Xml {
                         }
 
                         StringBuilder prepared = new StringBuilder(raw);
-                        foreach (string name in mPreparedParams.Keys) {
+                        // Longer names go first, so "?1" doesn't take the start of "?10".
+                        List<string> names = new List<string>(mPreparedParams.Keys);
+                        names.Sort((a, b) => b.Length.CompareTo(a.Length));
+                        foreach (string name in names) {
                                 int position = raw.IndexOf(name);
                                 // A name starting with "?" is replaced everywhere by its value.
                                 // Any other name fills the first "?" at or after the name's

@@ -60,8 +60,11 @@ namespace PelroBex.Data.Xml {
 
                 public void Dispose () { }
 
+                /// <summary>
+                /// The current record's child elements and attributes.
+                /// </summary>
                 public int FieldCount {
-                        get { throw new Exception("The method or operation is not implemented."); }
+                        get { return mNavigator.Select("child::* | attribute::*").Count; }
                 }
 
                 public bool GetBoolean (int i) { return GetNode(i).ValueAsBoolean; }
@@ -116,7 +119,7 @@ namespace PelroBex.Data.Xml {
                 /// Empty text counts as null, so an empty element and a missing value read the
                 /// same.
                 /// </summary>
-                public bool IsDBNull (int i) { return GetNode(i).Value.Length == 0; }
+                public bool IsDBNull (int i) { XPathNavigator node = GetNode(i); return node == null || node.Value.Length == 0; }
 
                 /// Finds the node for a field, by its registered name or else by its position.
                 protected XPathNavigator GetNode (int i) {
@@ -125,9 +128,11 @@ namespace PelroBex.Data.Xml {
                         // it counts across child elements and attributes together, and both
                         // branches return the first match.
                         if (mNames.Count > i) {
-                                iterator = mNavigator.Select(mNames[i]);
-                                iterator.MoveNext();
-                                return iterator.Current;
+                                // A plain name is a child element or an attribute of the record.
+                                string name = mNames[i];
+                                iterator = mNavigator.Select(name.IndexOfAny(new[] { '@', '/', '(', '[', ':', '*', '|' }) == -1 ? name + " | @" + name : name);
+                                // A field the record doesn't have reads as null.
+                                return iterator.MoveNext() ? iterator.Current : null;
                         } else {
                                 iterator = mNavigator.Select("child::* | attribute::*");
                                 iterator.MoveNext();

@@ -80,28 +80,19 @@ namespace PelroBex.Data.Xml {
 			return ++mSeq;
 		}
 
-		public override string PrepareQuery(string query, int size) {
+		/// <summary>
+		/// The overload DbFactory calls for Gets: "*id*" becomes one "@id='?n'" test for each id,
+		/// joined by "or". Ids are bound one by one, so ranges are not used here.
+		/// </summary>
+		public override string PrepareQuery(string query, int size, int ranges) {
 			if(query.IndexOf("*id*")==-1)
 				throw new System.ApplicationException("Couldn't prepare query with improperly formatted " +
 					"SQL statement. Bind area should be between two asterisks: \"" + query + "\"");
 
 			StringBuilder sb=new StringBuilder();
 
-			int binds=size;
-			while(binds>0) {
-				sb.Append("@id= ");
-
-				int span=binds<MaxValuesInStatement ? binds : MaxValuesInStatement;
-
-				for(int i=0; i<span; i++)
-					sb.Append("'?" + i + "'");
-
-				binds-=span;
-
-				sb.Append(" or ");
-			}
-
-			sb.Remove(sb.Length-4, 4);
+			for(int i=0; i<size; i++)
+				sb.Append(i>0 ? " or " : "").Append("@id='?" + i + "'");
 
 			return query.Replace("*id*", sb.ToString());
 		}

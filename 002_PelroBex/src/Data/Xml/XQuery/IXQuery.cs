@@ -8,6 +8,7 @@ namespace PelroBex.Data.Xml.XQuery
 	{
 		string InputXMLFileName { get; set; }
 		string InputXMLFromText { get; set; }
+		string XQueryFromText { get; set; }
 		string OutputMethod { get; set; }
 		bool OutputIndent { get; set; }
 		bool OutputOmitXMLDeclaration { get; set; }

@@ -22,8 +22,8 @@ namespace PelroBex.Data.Xml.XQuery {
         public string ExecuteQuery(string query) {
             if (mInvalid) Load();
 
-            // The query text is set as the input XML text.
-            mCmd.InputXMLFromText = query;
+            // The input document is the file Load wrote; the query is set as the query text.
+            mCmd.XQueryFromText = query;
 
             return mCmd.ExecuteAndGetResultAsString();
         }
