@@ -58,6 +58,7 @@ namespace PelroBex
 					{
 					}
 				});
+			verificationThread.IsBackground = true;
 			verificationThread.Start();
 			
 			// Start the daemon, if not already running
@@ -74,6 +75,8 @@ namespace PelroBex
 			
 			// Register the halting of services to be run when the AppDomain is ready to unload itself
 			AppDomain.CurrentDomain.DomainUnload += new EventHandler(HaltServicesPendingDomainUnload);
+			// A console process has no domain unload of its own: halt when it exits.
+			AppDomain.CurrentDomain.ProcessExit += new EventHandler(HaltServicesPendingDomainUnload);
 			
 			// If we're hosted and the HTTP interface is enabled, register the TORNENIA virtual provider
 			if (AppSettingsHelper.GetAppSettingsAsBool("tornenia/documentRetrieval/torneniaRemoteInterface/serverSocketRequestListener", "enableHttpInterface", false) && HostingEnvironment.IsHosted)

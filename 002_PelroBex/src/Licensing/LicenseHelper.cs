@@ -211,7 +211,7 @@ namespace PelroBex.Licensing
 			{
 				return HostingEnvironment.IsHosted
 					? WebConfigurationManager.OpenWebConfiguration(HostingEnvironment.ApplicationVirtualPath).FilePath
-					: ConfigurationManager.OpenExeConfiguration(GetType().Assembly.Location).FilePath;
+					: AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
 			}
 		}
 

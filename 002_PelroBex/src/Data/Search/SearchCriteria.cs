@@ -131,7 +131,7 @@ namespace PelroBex.Data.Search {
 
 			// The "tornenia/search" section handler must return an XmlNode, because the result is cast
 			// directly.
-			XmlNode root = (XmlNode) ConfigurationManager.GetSection("tornenia/search");
+			XmlNode root = (XmlNode) PelroBex.Util.Settings.AppSettingsHelper.GetSection("tornenia/search");
 
 			// The lookup key joins the broker's class name and the criteria name, e.g.
 			// "OrderBroker:List".

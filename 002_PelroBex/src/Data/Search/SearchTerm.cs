@@ -16,7 +16,7 @@ namespace PelroBex.Data.Search
 	/// particular datasource.
 	/// </remarks>
 	[Serializable]
-	[System.Xml.Serialization.XmlInclude( typeof( PelroBex.Data.Search.Sql.SqlSearchCriteria ) )]
+	[System.Xml.Serialization.XmlInclude( typeof( PelroBex.Data.Search.Sql.SqlSearchTerm ) )]
 	public class SearchTerm : System.IComparable 
 	{
 		public const string DEFAULT_SEARCH_INDEX_RESOURCE = "application.search.defaultSearchIndex";

@@ -48,6 +48,8 @@ namespace PelroBex.DocumentRetrieval.Listener {
 				}
 			});
 
+			// A background thread, so a process that used the framework can still exit.
+			runner.IsBackground = true;
 			runner.Start();
 			// The listener is added after its thread starts, so a fast failure can call Stop
 			// before this line and leave the listener listed as active.

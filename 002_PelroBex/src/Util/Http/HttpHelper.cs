@@ -167,7 +167,8 @@ namespace PelroBex.Util.Http
         public static void HandleResponse(RobustHttpRequest request, HttpStatusCode httpStatusCode, Encoding encoding, 
             Stream stream, Stream message, string contentType, Dictionary<string, string> extraHeaders)
         {
-            StreamWriter s = new StreamWriter(stream, Encoding.Default);
+            // ISO-8859-1 writes no byte-order mark before the status line.
+            StreamWriter s = new StreamWriter(stream, StringHelper.ISO88591);
             s.AutoFlush = false;
 
             if ((request.Method.Length != 3 || request.Method[0] != 'G' || request.Method[1] != 'E' || request.Method[2] != 'T') &&
@@ -175,7 +176,7 @@ namespace PelroBex.Util.Http
                 s.Write(RESPONSE_CANT_SERVICE);
             else
             {
-                s.Write(RESPONSE_OKAY);
+                s.Write("HTTP/1.1 " + (int)httpStatusCode + " " + HttpWorkerRequest.GetStatusDescription((int)httpStatusCode) + "\r\n");
                 bool gzip = request.Headers.ContainsKey("Accept-Encoding") && request.Headers["Accept-Encoding"].Contains("gzip");
                 s.Write("Date: ");
                 s.Write(DateHelper.FormatForHttp(DateTime.Now));
@@ -355,7 +356,7 @@ namespace PelroBex.Util.Http
             if (contentLengthIndex != -1 && content.Length != contentLengthIndex)
                 throw new ApplicationException("Checksum error, content length header data did not match real content length");
             Array.ConstrainedCopy(fullData, endOfData + 2, content, 0, content.Length);
-            char[] charContent = HttpUtility.HtmlDecode(Encoding.ASCII.GetString(content)).ToCharArray();
+            char[] charContent = Encoding.ASCII.GetString(content).ToCharArray();
             char[] charMethod = HttpUtility.HtmlDecode(Encoding.ASCII.GetString(uri)).ToCharArray();
 
             return new RobustHttpRequest(method, charMethod, charContent, headers);

@@ -18,8 +18,10 @@ namespace PelroBex.Util.Http {
 
                         // Add throws on a repeated argument name. Values are kept as raw inner
                         // XML, not decoded text.
+                        // The call's default namespace is left out of the values, so they read as
+                        // the plain XML that was sent.
                         foreach (XmlNode arg in call.ChildNodes)
-                                mArguments.Add(arg.Name, arg.InnerXml);
+                                mArguments.Add(arg.LocalName, call.NamespaceURI.Length == 0 ? arg.InnerXml : arg.InnerXml.Replace(" xmlns=\"" + call.NamespaceURI + "\"", ""));
                 }
 
                 public string Method { get { return mMethod; } }

@@ -18,6 +18,13 @@ namespace PelroBex.Util.Performance
         protected string mCounter;
         protected long mValue;
 
+        /// <summary>
+        /// For serialisation, so the broker can be published as a web service.
+        /// </summary>
+        public CounterEvent()
+        {
+        }
+
         public CounterEvent(long id, DateTime modified, string originatingHost, string originatingClass, string context, string counter, long counterValue)
         {
             mId = id;

@@ -129,11 +129,10 @@ namespace PelroBex.Util.Remote
 					}
 				}
 
-				// The first unknown broker key ends the whole loop, so brokers listed after it are
-				// not cleared.
+				// An unknown broker key is skipped; the brokers after it are still cleared.
 				if (item == null)
 				{
-					break;
+					continue;
 				}
 
 				Cache.Cache.Instance(item).UnloadAll();
@@ -179,10 +178,10 @@ namespace PelroBex.Util.Remote
 					}
 				}
 
-				// The first unknown key stops processing of the remaining brokers.
+				// An unknown key is skipped; the remaining brokers are still processed.
 				if (item == null)
 				{
-					break;
+					continue;
 				}
 				
 				RelationshipCache.Instance(item).UnloadAll();

@@ -80,20 +80,13 @@ namespace PelroBex.Util.Settings {
 			else if (sectionName == CONNECTIONSTRINGS_SECTION_NAME)
 				return new ConnectionStringsSectionHandler();
 			else {
-				// A name like "group/section" looks in that sectionGroup; only the first two parts
-				// are used, and a plain name looks in configSections directly.
+				// A name like "group/inner/section" looks in those nested sectionGroups, and a plain
+				// name looks in configSections directly.
 				string[] section = sectionName.Split('/');
-				string sectionGroup = string.Empty;
-				string sectionPart = string.Empty;
-				string nodePath = string.Empty;
-				if (section.Length > 1) {
-					sectionGroup = section[0];
-					sectionPart = section[1];
-					nodePath = string.Format("/configuration/configSections/sectionGroup[@name='" + sectionGroup + "']/section[@name='" + sectionPart + "']");
-				}
-				else {
-					nodePath = string.Format("/configuration/configSections/section[@name='" + section[0] + "']");
-				}
+				string nodePath = "/configuration/configSections";
+				for (int i = 0; i < section.Length - 1; i++)
+					nodePath += "/sectionGroup[@name='" + section[i] + "']";
+				nodePath += "/section[@name='" + section[section.Length - 1] + "']";
 				XmlNode node = xmlDoc.SelectSingleNode(nodePath);
 				// Throws if the section is not declared, since node is then null.
 				string typeName = node.Attributes["type",""].Value;

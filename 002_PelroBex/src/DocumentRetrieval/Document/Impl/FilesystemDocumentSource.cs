@@ -23,14 +23,16 @@ namespace PelroBex.DocumentRetrieval.Document.Impl
                 string root = AppSettingsHelper.GetAppSettings("tornenia/documentRetrieval/" + Name + "/filesystemDocumentSource", "documentRoot");
                 // The identifier is appended with no separator added, so the configured root needs
                 // a trailing separator.
-                string path = root + new string(identifier);
+                // The query string is not part of the file's name.
+                string path = root + new string(identifier).Split('?')[0];
                 // Identifiers that resolve outside the root, such as ones using "..", are reported
                 // as not found.
                 if (!IsWithinRoot(root, path))
                 {
                     throw new DocumentNotFoundException("Document not found");
                 }
-                Stream docStream = File.OpenRead(path);
+                // Read whole, so the file isn't left open.
+                Stream docStream = new MemoryStream(File.ReadAllBytes(path));
                 // The length is taken once here. Every call to the render delegate returns the
                 // same already-opened stream.
                 FileInfo temp = new FileInfo(path);

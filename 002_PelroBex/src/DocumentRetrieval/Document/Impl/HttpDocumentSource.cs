@@ -28,7 +28,7 @@ namespace PelroBex.DocumentRetrieval.Document.Impl {
 			Uri uri;
 			// try and form the URI
 			string rawIdentifier = new string(identifier);
-			string identifierString = HttpUtility.UrlEncode(rawIdentifier);
+			string identifierString = HttpUtility.UrlPathEncode(rawIdentifier);
 			try {
 				
 				// if the URL is fully qualified then leave it be

@@ -40,7 +40,12 @@ namespace PelroBex.DocumentRetrieval.Document.Impl {
                         mTorneniaInstance.UnloadAll((String[])XmlHelper.XmlDeserialize(typeof(String[]), request.Arguments["brokers"]+""));
                         break;
                     case "tornenia-cache-unload-relationship":
-                        mTorneniaInstance.UnloadRelationship(request.Arguments["broker"]+"", (SearchCriteria)XmlHelper.XmlDeserialize(typeof(SearchCriteria), request.Arguments["criteria"]+""));
+                        // The criteria arrive under their own type, one of those SearchCriteria
+                        // names in XmlInclude.
+                        Type criteriaType = typeof(SearchCriteria);
+                        foreach (System.Xml.Serialization.XmlIncludeAttribute include in typeof(SearchCriteria).GetCustomAttributes(typeof(System.Xml.Serialization.XmlIncludeAttribute), false))
+                            if (XmlHelper.ToXmlNode(request.Arguments["criteria"]+"").LocalName == include.Type.Name) criteriaType = include.Type;
+                        mTorneniaInstance.UnloadRelationship(request.Arguments["broker"]+"", (SearchCriteria)XmlHelper.XmlDeserialize(criteriaType, request.Arguments["criteria"]+""));
                         break;
                     case "tornenia-cache-unload-all-relationships":
                         mTorneniaInstance.UnloadAllRelationships((String[])XmlHelper.XmlDeserialize(typeof(String[]), request.Arguments["brokers"]+""));

@@ -71,6 +71,15 @@ namespace PelroBex.DocumentRetrieval.Handler.Impl
 				// Process the request
 				HandleResponse(request.Method, request.Uri, request.Headers, request.Message);
 			}
+			catch (DocumentNotFoundException)
+			{
+				HttpHelper.HandleResponse(request, HttpStatusCode.NotFound, null, mClient.GetStream(), new MemoryStream(StringHelper.UTF8.GetBytes(RESPONSE_NOT_FOUND)), "text/plain", null);
+			}
+			catch (System.Exception e)
+			{
+				System.Diagnostics.Trace.WriteLine(e);
+				HttpHelper.HandleResponse(request, HttpStatusCode.InternalServerError, null, mClient.GetStream(), new MemoryStream(StringHelper.UTF8.GetBytes(RESPONSE_ERROR)), "text/plain", null);
+			}
 			finally
 			{
 				// We're done with the request

@@ -130,7 +130,15 @@ namespace PelroBex.DocumentRetrieval.Listener.Impl
                     RequestHandler requestReceiver = (RequestHandler)requestHandlerType.InvokeMember("", BindingFlags.CreateInstance | BindingFlags.Public | BindingFlags.Instance, null, null, new object[] { Name, tcpClient });
                     // The handler type needs a public constructor taking (string name, TcpClient
                     // client). The new thread owns the client from here on.
-                    Thread newRequestHandlingThread = new Thread(new ThreadStart(requestReceiver.HandleRequest));
+                    // A failing request is traced and its connection closed; it must not end the
+                    // process.
+                    TcpClient client = tcpClient;
+                    Thread newRequestHandlingThread = new Thread(delegate()
+                    {
+                        try { requestReceiver.HandleRequest(); }
+                        catch (Exception e) { System.Diagnostics.Trace.WriteLine(e); client.Close(); }
+                    });
+                    newRequestHandlingThread.IsBackground = true;
                     newRequestHandlingThread.Start();
                 }
 
