@@ -9,6 +9,7 @@ using PelroBex.Util.Settings;
 
 namespace PelroBex.Data {
     [ToolboxItem(false)]
+    [WebService(Namespace = "http://schemas.example/tornenia/xmlns-2.4-schema")]
     public abstract class WebServiceRelationshipCachingBroker<T> : WebService, RelationshipCachingBroker {
         protected static readonly Dictionary<string, WebServiceRelationshipCachingBroker<T>> mInstances = new Dictionary<string, WebServiceRelationshipCachingBroker<T>>();
         protected object mLock = new object();

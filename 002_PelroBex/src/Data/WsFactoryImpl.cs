@@ -5,11 +5,15 @@ using PelroBex.Data.Search;
 using PelroBex.Util.Cache;
 using PelroBex.Util;
 using PelroBex.Util.Http;
+using System.IO;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
 
 namespace PelroBex.Data {
 	/// <summary>
-	/// Data source that sends each call to a web service. Each call sends its request and then
-	/// throws the response text as an ApplicationException, so no call returns a value.
+	/// Data source that sends each call to another instance's broker web service and reads its
+	/// answer.
 	/// </summary>
 	public class WsFactoryImpl: WsFactory, Factory {
 		protected FactoryConfiguration mConfiguration;
@@ -31,7 +35,10 @@ namespace PelroBex.Data {
 				StringHelper.StripTag(XmlHelper.XmlSerialize(ids), "ArrayOfLong").Trim());
 			string response = HttpHelper.UseWebService(FactoryConfiguration.Connection,
 				"http://schemas.example/tornenia/xmlns-2.4-schema", "Gets", request);
-			throw new ApplicationException(response);
+			Array items = (Array)Read("Gets", Type.GetType(FactoryConfiguration.ProvidesClass, true).MakeArrayType(), response);
+			Cacheable[] cacheables = new Cacheable[items.Length];
+			Array.Copy(items, cacheables, items.Length);
+			return cacheables;
 		}
 		/// <summary>
 		/// The connection argument is ignored; the configured connection is used instead.
@@ -41,11 +48,9 @@ namespace PelroBex.Data {
 		}
 
 		public Relationship GetUncachedRelationship(SearchCriteria criteria) {
-			Dictionary<string, string> request = new Dictionary<string, string>();
-			request.Add("criteria", XmlHelper.XmlSerialize(criteria));
 			string response = HttpHelper.UseWebService(FactoryConfiguration.Connection,
-				"http://schemas.example/tornenia/xmlns-2.4-schema", "GetRelationship", request);
-			throw new ApplicationException(response);
+				"http://schemas.example/tornenia/xmlns-2.4-schema", "GetRelationship", CriteriaArgument(criteria));
+			return (Relationship)Read("GetRelationship", typeof(Relationship), response);
 		}
 		public Relationship GetUncachedRelationship(AbstractedDatasourceConnection connection,
 			SearchCriteria criteria) {
@@ -53,15 +58,39 @@ namespace PelroBex.Data {
 		}
 
 		public long GetUncachedRelationshipCount(SearchCriteria criteria) {
-			Dictionary<string, string> request = new Dictionary<string, string>();
-			request.Add("criteria", XmlHelper.XmlSerialize(criteria));
 			string response = HttpHelper.UseWebService(FactoryConfiguration.Connection,
-				"http://schemas.example/tornenia/xmlns-2.4-schema", "GetRelationshipCount", request);
-			throw new ApplicationException(response);
+				"http://schemas.example/tornenia/xmlns-2.4-schema", "GetRelationshipCount", CriteriaArgument(criteria));
+			return long.Parse(response);
 		}
 		public long GetUncachedRelationshipCount(AbstractedDatasourceConnection connection,
 			SearchCriteria criteria) {
 			return GetUncachedRelationshipCount(criteria);
+		}
+
+		/// <summary>
+		/// The criteria as the service's "criteria" argument: in its namespace, with its own type.
+		/// </summary>
+		protected static string CriteriaArgument(SearchCriteria criteria) {
+			XmlRootAttribute root = new XmlRootAttribute("criteria");
+			root.Namespace = "http://schemas.example/tornenia/xmlns-2.4-schema";
+			XmlWriterSettings settings = new XmlWriterSettings();
+			settings.OmitXmlDeclaration = true;
+			StringBuilder xml = new StringBuilder();
+			using (XmlWriter writer = XmlWriter.Create(xml, settings))
+				new XmlSerializer(typeof(SearchCriteria), null, new Type[0], root, root.Namespace).Serialize(writer, criteria);
+			return xml.ToString();
+		}
+
+		/// <summary>
+		/// The service's result, read as the given type: the XML is what the method's Result
+		/// element held, whose envelope declared the xsi and xsd prefixes.
+		/// </summary>
+		protected static object Read(string method, Type type, string result) {
+			XmlRootAttribute root = new XmlRootAttribute(method + "Result");
+			root.Namespace = "http://schemas.example/tornenia/xmlns-2.4-schema";
+			return new XmlSerializer(type, null, new Type[0], root, root.Namespace).Deserialize(
+				new StringReader("<" + root.ElementName + " xmlns=\"" + root.Namespace + "\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">"
+					+ result + "</" + root.ElementName + ">"));
 		}
 	}
 }

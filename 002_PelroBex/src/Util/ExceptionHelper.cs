@@ -153,12 +153,9 @@ namespace PelroBex.Util
 					}
 					catch (Exception se)
 					{
+						// A mail that can't be sent is kept in the stack; it doesn't fail the caller.
 						UnnotifiedException ue = new UnnotifiedException("Failed to notify on exception", se);
 						ExceptionStack.Instance().Add(ue);
-
-						// Carries the send failure's message, with the original exception as the
-						// inner exception.
-						throw new ApplicationException(se.Message, e);
 					}
 
 					// Cease in case of choking
@@ -320,8 +317,6 @@ namespace PelroBex.Util
 					NotifyException(new UnnotifiedException("Failed to notify on exception", e), context, to);
 					NotifyException(ue, context);
 				}
-
-				throw new ApplicationException(se.Message, e);
 			}
 		}
 	}

@@ -137,15 +137,8 @@ public class ActionHttpHandler : IHttpHandler, IRequiresSessionState {
 				context.Response.Redirect(newPath, true);
 				return;
 			}
-			// One "../" is added for each folder level below the root. For "/a/b/1.do" there are
-			// three slashes, which gives two levels and "../../page".
-			int noOfSubPaths  = StringHelper.Count(
-				(mVirtualDirectory.Length == 0) ? context.Request.Path : context.Request.Path.Replace(mVirtualDirectory, ""),
-			'/') - 1;
-			StringBuilder correctRelativePath = new StringBuilder(noOfSubPaths * 3 + newPath.Length);
-			for (int i = 0; i < noOfSubPaths; i++)
-				correctRelativePath.Append("../");
-			context.RewritePath(correctRelativePath.ToString() + newPath);
+			// The page is named from the application root ("../" is kept as it is by Mono).
+			context.RewritePath("~/" + newPath);
 
 			// Process request
 			if (handlingEnabled) {
@@ -170,8 +163,10 @@ public class ActionHttpHandler : IHttpHandler, IRequiresSessionState {
 	/// arrays by reference, so a new array from the same path does not hit an existing entry.
 	/// </summary>
 	public static Action GetAction(String[] urlParameters) {
-		if (mActions.ContainsKey(urlParameters))
-			return (Action)mActions[urlParameters];
+		// Cached by type and action; the array itself is new on every request.
+		String key = urlParameters[URL_PARAMETER_TYPE] + "/" + urlParameters[URL_PARAMETER_ACTION];
+		if (mActions.ContainsKey(key))
+			return (Action)mActions[key];
 		else {
 			char[] cActionType = urlParameters[URL_PARAMETER_TYPE].ToCharArray();
 			cActionType[0] = Char.ToUpper(cActionType[0]);
@@ -185,7 +180,7 @@ public class ActionHttpHandler : IHttpHandler, IRequiresSessionState {
 			Type type = Type.GetType(sType, true);
 			Action action = (Action) type.InvokeMember("", BindingFlags.Instance
 				| BindingFlags.Public | BindingFlags.CreateInstance, null, null, new object[] {});
-			mActions.Add(urlParameters, action);
+			mActions.Add(key, action);
 			return action;
 		}
 	}

@@ -27,7 +27,7 @@ namespace PelroBex.Util.Http {
             context.Response.ClearHeaders();
             context.Response.ClearContent();
 
-            RobustHttpResponse response = HttpHelper.RobustHttpRequest(new Uri("http://forums.partner.example/" + path), context.Request.HttpMethod, "text/html", null, null, null, null, HttpHelper.DEFAULT_TIMEOUT, new HttpUploadFile[0], null);
+            RobustHttpResponse response = HttpHelper.RobustHttpRequest(new Uri("http://forums.partner.example" + path), context.Request.HttpMethod, "text/html", null, null, null, null, HttpHelper.DEFAULT_TIMEOUT, new HttpUploadFile[0], null);
 
             Dictionary<string, string> headers = new Dictionary<string, string>();
 
@@ -57,7 +57,14 @@ namespace PelroBex.Util.Http {
             // Rewound so HandleResponse reads the body from the start.
             bodyStream.Seek(0, SeekOrigin.Begin);
 
-            HttpHelper.HandleResponse(new RobustHttpRequest(context.Request), response.ResponseCode, StringHelper.ISO88591, context.Response.OutputStream, bodyStream, "text/html", headers);
+            // ASP.NET writes the status line and headers itself: they are set on the response,
+            // and only the body goes into its stream.
+            context.Response.StatusCode = (int)response.ResponseCode;
+            context.Response.ContentType = "text/html";
+            context.Response.ContentEncoding = StringHelper.ISO88591;
+            foreach (string key in headers.Keys)
+                context.Response.AppendHeader(key, headers[key]);
+            StreamHelper.StreamCopy(bodyStream, context.Response.OutputStream);
 
             context.Response.OutputStream.Flush();
         }

@@ -17,12 +17,12 @@ namespace PelroBex.Util.Http {
 
 		/// <summary>
 		/// The include is resolved against the directory of the physical path of the current
-		/// request, with a trailing backslash. The action arguments come from context items under
+		/// request, with a trailing directory separator. The action arguments come from context items under
 		/// "_torneniaActionArgs" and are split on '-'. A missing item makes the Split call throw.
 		/// </summary>
 		public static void Include(HttpContext context, string filename) {
 			string path = context.Request.PhysicalPath;
-			path = path.Substring(0, path.LastIndexOf('\\')) + "\\";
+			path = path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + System.IO.Path.DirectorySeparatorChar;
 
 			string[] args = ((string) context.Items["_torneniaActionArgs"]).Split('-');
 

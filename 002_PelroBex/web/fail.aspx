@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<% throw new InvalidOperationException("a page failed on purpose"); %>
