@@ -85,7 +85,8 @@ namespace Tests.PelroBex
         public void P16_P18_FailedRequestIsMailedOnceAndListed()
         {
             Get("/index.aspx");
-            RobustHttpResponse failed = Get("/fail.aspx?colour=blue");
+            RobustHttpResponse failed = HttpHelper.RobustHttpRequest(new Uri("http://127.0.0.1:18480/fail.aspx?colour=blue"), "POST", "application/x-www-form-urlencoded",
+                "password=secret&size=large", null, null, null, 60000, new HttpUploadFile[0], null);
             Assert.AreEqual(HttpStatusCode.InternalServerError, failed.ResponseCode);
             string[] mails = new string[0];
             for (int i = 0; i < 50 && mails.Length == 0; i++)
@@ -97,6 +98,8 @@ namespace Tests.PelroBex
             string mail = File.ReadAllText(mails[0]);
             StringAssert.Contains("Subject: InvalidOperationException(\"a page failed on purpose\") thrown by http://127.0.0.1:18480/fail.aspx?colour=blue", mail);
             StringAssert.Contains("To: errors@localhost", mail);
+            StringAssert.Contains("large", mail);
+            StringAssert.DoesNotContain("secret", mail);
 
             RobustHttpResponse exceptions = Get("/tornenia/exceptions.aspx");
             Assert.AreEqual(HttpStatusCode.OK, exceptions.ResponseCode);
