@@ -121,16 +121,16 @@ namespace BCMCallLogger
             foreach (Call call in calls)
             {
                 mCmd.Parameters.Clear();
-                AddParameter(mCmd, "@calldatetime", DbType.DateTime, call.CallDateTime);
-                AddParameter(mCmd, "@line", DbType.String, call.Line);
-                AddParameter(mCmd, "@stn", DbType.String, call.Station);
-                AddParameter(mCmd, "@type", DbType.Int32, (int)call.Type);
-                AddParameter(mCmd, "@result", DbType.Int32, (int)call.Result);
-                AddParameter(mCmd, "@calledid", DbType.String, call.CalledId);
-                AddParameter(mCmd, "@callerid", DbType.String, call.CallerId);
-                AddParameter(mCmd, "@ringdur", DbType.Int32, call.RingDurationInSecs);
-                AddParameter(mCmd, "@holddur", DbType.Int32, call.HoldDurationInSecs);
-                AddParameter(mCmd, "@calldur", DbType.Int32, call.CallDurationInSecs);
+                Util.AddParameter(mCmd, "@calldatetime", DbType.DateTime, call.CallDateTime);
+                Util.AddParameter(mCmd, "@line", DbType.String, call.Line);
+                Util.AddParameter(mCmd, "@stn", DbType.String, call.Station);
+                Util.AddParameter(mCmd, "@type", DbType.Int32, (int)call.Type);
+                Util.AddParameter(mCmd, "@result", DbType.Int32, (int)call.Result);
+                Util.AddParameter(mCmd, "@calledid", DbType.String, call.CalledId);
+                Util.AddParameter(mCmd, "@callerid", DbType.String, call.CallerId);
+                Util.AddParameter(mCmd, "@ringdur", DbType.Int32, call.RingDurationInSecs);
+                Util.AddParameter(mCmd, "@holddur", DbType.Int32, call.HoldDurationInSecs);
+                Util.AddParameter(mCmd, "@calldur", DbType.Int32, call.CallDurationInSecs);
                 mCmd.ExecuteNonQuery();
             }
             mTransaction.Commit();
@@ -147,15 +147,6 @@ namespace BCMCallLogger
         {
             string[] parts = value.Split(':');
             return new TimeSpan(int.Parse(parts[0]), int.Parse(parts[1]), parts.Length > 2 ? int.Parse(parts[2]) : 0);
-        }
-
-        private static void AddParameter(IDbCommand cmd, string name, DbType type, object value)
-        {
-            IDbDataParameter param = cmd.CreateParameter();
-            param.ParameterName = name;
-            param.DbType = type;
-            param.Value = value;
-            cmd.Parameters.Add(param);
         }
     }
 }
