@@ -341,7 +341,7 @@ namespace DataDynamics.ActiveReports
 							PrintFooter(lines, lastRow);
 						Reset(SummaryType.SubTotal);
 						groupValue = value;
-						Bind(header);
+						Bind(header, Fields.Snapshot());
 						header.Print(lines);
 					}
 				}
@@ -351,7 +351,7 @@ namespace DataDynamics.ActiveReports
 				Detail detail = Find<Detail>();
 				if (detail != null)
 				{
-					Bind(detail);
+					Bind(detail, lastRow);
 					detail.Print(lines);
 				}
 			}
@@ -375,7 +375,7 @@ namespace DataDynamics.ActiveReports
 			T section = Find<T>();
 			if (section == null)
 				return;
-			Bind(section);
+			Bind(section, Fields.Snapshot());
 			section.Print(lines);
 		}
 
@@ -387,12 +387,7 @@ namespace DataDynamics.ActiveReports
 			GroupFooter footer = Find<GroupFooter>();
 			if (footer == null)
 				return;
-			foreach (ARControl control in footer.Controls)
-			{
-				TextBox box = control as TextBox;
-				if (box != null && box.SummaryType == SummaryType.None && !string.IsNullOrEmpty(box.DataField) && lastRow.ContainsKey(box.DataField))
-					box.Value = lastRow[box.DataField];
-			}
+			Bind(footer, lastRow);
 			footer.Print(lines);
 		}
 
@@ -405,15 +400,15 @@ namespace DataDynamics.ActiveReports
 		}
 
 		/// <summary>
-		/// Plain bound boxes take the current value of their field.
+		/// Plain bound boxes take the value of their field in the given row.
 		/// </summary>
-		private void Bind(Section section)
+		private static void Bind(Section section, Dictionary<string, object> row)
 		{
 			foreach (ARControl control in section.Controls)
 			{
 				TextBox box = control as TextBox;
-				if (box != null && box.SummaryType == SummaryType.None && !string.IsNullOrEmpty(box.DataField) && Fields.Contains(box.DataField))
-					box.Value = Fields[box.DataField].Value;
+				if (box != null && box.SummaryType == SummaryType.None && !string.IsNullOrEmpty(box.DataField) && row.ContainsKey(box.DataField))
+					box.Value = row[box.DataField];
 			}
 		}
 

@@ -49,8 +49,18 @@ namespace PelroBex.Data
 
         ///<summary>The scheme name</summary>
         protected string mName;
-        ///<summary>Bind range<c>Long</c>s to a statement</summary>
-        public abstract void Bind(IDbCommand command, long[] ids);
+        ///<summary>Bind range<c>Long</c>s to a statement, one positional parameter each</summary>
+        public virtual void Bind(IDbCommand command, long[] ids)
+        {
+            if (ids.Length == 0)
+            {
+                throw new IndexOutOfRangeException("Empty array passed to Bind.");
+            }
+            foreach (long id in ids)
+            {
+                AddParameter(command, "id", id);
+            }
+        }
         ///<summary>Get the scheme name</summary>
         ///<returns>The name of this <c>ConnectionScheme</c></returns>
         public abstract string SchemeName{get;}
@@ -267,9 +277,12 @@ namespace PelroBex.Data
             string parameterName,
             object fieldValue)
         {
-            // The name is not used in this base version. The value is added positionally, so
-            // binding order alone decides which placeholder it fills.
-            command.Parameters.Add(fieldValue);
+            // The value is added positionally, so binding order alone decides which placeholder
+            // it fills. It goes in a parameter the command creates: providers refuse raw values.
+            IDbDataParameter parameter = command.CreateParameter();
+            parameter.ParameterName = parameterName;
+            parameter.Value = fieldValue ?? DBNull.Value;
+            command.Parameters.Add(parameter);
         }
         ///<summary>Add fieldValue as command parameter parameterName.</summary>
         ///<param name="command">The command to have the parameter added</param>
