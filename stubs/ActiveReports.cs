@@ -95,7 +95,7 @@ namespace DataDynamics.ActiveReports.Viewer
 
 namespace DataDynamics.ActiveReports
 {
-	public enum SummaryType { None, SubTotal, GrandTotal, PageTotal, PageCount }
+	public enum SummaryType { None, SubTotal, GrandTotal }
 
 	public enum SummaryRunning { None, Group, All }
 
@@ -258,8 +258,6 @@ namespace DataDynamics.ActiveReports
 	{
 		public float Left;
 		public float Right;
-		public float Top;
-		public float Bottom;
 	}
 
 	public class PageSettings
@@ -300,11 +298,6 @@ namespace DataDynamics.ActiveReports
 		public void BeginInit() { }
 
 		public void EndInit() { }
-
-		public void Run()
-		{
-			Run(false);
-		}
 
 		/// <summary>
 		/// Runs the report into Document. A group header and its footer wrap each run of rows

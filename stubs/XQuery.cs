@@ -27,7 +27,6 @@ namespace Stubs.XQuery
 		private readonly Dictionary<string, string> mVariables = new Dictionary<string, string>();
 
 		public string InputXMLFileName { get; set; }
-		public string InputXMLFromText { get; set; }
 		public string XQueryFromText { get; set; }
 		public string OutputMethod { get; set; }
 		public bool OutputIndent { get; set; }
@@ -42,10 +41,7 @@ namespace Stubs.XQuery
 		public string ExecuteAndGetResultAsString()
 		{
 			XmlDocument input = new XmlDocument();
-			if (InputXMLFromText != null)
-				input.LoadXml(InputXMLFromText);
-			else
-				input.Load(InputXMLFileName);
+			input.Load(InputXMLFileName);
 
 			string query = XQueryFromText;
 			foreach (KeyValuePair<string, string> variable in mVariables)

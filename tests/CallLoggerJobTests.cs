@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Globalization;
@@ -69,27 +70,38 @@ namespace Tests
         {
             Support.Fresh();
             Support.WriteLog("StdRecord.20130705120000", Support.StandardLog);
+            Support.WriteLog("UsRecord.20130705130000", new[] { "---------- 07/05/13 ----------" }.Concat(Support.StandardLog.Skip(1)).ToArray());
             Support.WriteLog("RTRecord.20130705000000", Support.RealTime("070513", "103015", "001", "", "5551234", "", "G"),
                 Support.RealTime("070513", "103245", "001", "221", "5551234", "", "R"));
             Support.WriteLog("notes.txt", "not a log");
 
-            Process first = Support.Start("/processlogs /forceuk");
+            // each file's date format is detected from that file
+            Process first = Support.Start("/processlogs");
             first.WaitForExit();
-            Assert.AreEqual(2, first.ExitCode);
-            Assert.AreEqual(4L, Convert.ToInt64(Support.Query("select count(*) from calls")[0][0]));
+            Assert.AreEqual(3, first.ExitCode);
+            CollectionAssert.AreEqual(new[] { new DateTime(2013, 7, 5) }, Support.Query("select distinct date(CallDateTime) from calls").Select(r => r[0]));
+            Assert.AreEqual(7L, Convert.ToInt64(Support.Query("select count(*) from calls")[0][0]));
 
-            Process second = Support.Start("/processlogs");
+            Process second = Support.Start("/processlogs /forceuk");
             second.WaitForExit();
             Assert.AreEqual(0, second.ExitCode);
-            StringAssert.Contains("2 log file(s) were processed", File.ReadAllText(Util.LogFileName));
+            StringAssert.Contains("3 log file(s) were processed", File.ReadAllText(Util.LogFileName));
         }
 
         [Test]
         public void B3_ExpiredDemoProcessesNothing()
         {
-            Support.Fresh(DateTime.Now.AddDays(-40));
+            // the demo ends once 31 days have passed since the first run
+            Support.Fresh(DateTime.Now.AddDays(-31).AddMinutes(-1));
             Support.WriteLog("StdRecord.20130705120000", Support.StandardLog);
             Process run = Support.Start("/processlogs");
+            run.WaitForExit();
+            Assert.AreEqual(255, run.ExitCode);
+
+            // so does it for a settings file that holds no first run
+            Support.Fresh();
+            File.WriteAllLines(Settings.FileName, File.ReadAllLines(Settings.FileName).Where(l => !l.StartsWith("FirstRun=")));
+            run = Support.Start("/processlogs");
             run.WaitForExit();
             Assert.AreEqual(255, run.ExitCode);
             Assert.AreEqual(0L, Convert.ToInt64(Support.Query("select count(*) from files")[0][0]));
@@ -180,8 +192,9 @@ namespace Tests
         {
             Support.Fresh(DateTime.Now.AddDays(-31));
             Process run = Support.Start("");
-            Assert.IsTrue(Support.PressReturnIn("Demo license expired", 30), "licence dialog shown");
-            Run.Kill(run);
+            Assert.IsTrue(Support.PressReturnIn("Demo license expired", 30, "Escape"), "licence dialog shown");
+            Assert.IsTrue(run.WaitForExit(30000), "exits after the dialog");
+            Assert.AreEqual(0, run.ExitCode);
         }
 
         [Test]
@@ -206,6 +219,12 @@ namespace Tests
             using (FormDriver driver = new FormDriver(FormDriver.Answer(DialogResult.No)))
                 Support.Click(main, "cmdProcessFile_Click");
             Assert.AreEqual(3, Support.Query("select id from calls").Count);
+
+            // Auto detects the next file's date format from that file
+            ((TextBox)Support.Field(main, "txtFileToProcess")).Text = Support.WriteLog("UsRecord.20130705130000", "---------- 07/05/13 ----------", Support.StandardLog[1]);
+            using (FormDriver driver = new FormDriver(FormDriver.Answer(DialogResult.OK)))
+                Support.Click(main, "cmdProcessFile_Click");
+            Assert.AreEqual(new DateTime(2013, 7, 5, 10, 30, 15), Support.Query("select CallDateTime from calls order by id desc")[0][0]);
         }
 
         [Test]
@@ -243,16 +262,37 @@ namespace Tests
             }
         }
 
-        private static DataTable CallList(Settings settings, Action<frmReport> filter)
+        /// <summary>
+        /// frmMain shown (its Load reads the settings) with every period chosen on the Reporting tab.
+        /// </summary>
+        private static frmMain ReportingTab(Settings settings)
         {
-            frmReport report = new frmReport();
-            report.appSettings = settings;
-            report.Database = settings.DatabasePath;
-            filter(report);
-            report.Show();
-            DataTable table = ((DataSet)Support.Field(report, "dsMain")).Tables[0];
-            report.Close();
-            return table;
+            frmMain main = MainForm(settings);
+            main.Show();
+            ((RadioButton)Support.Field(main, "radPeriodAll")).Checked = true;
+            return main;
+        }
+
+        private static T Opened<T>(object form, string handler) where T : Form
+        {
+            Support.Click(form, handler);
+            return Application.OpenForms.OfType<T>().Last();
+        }
+
+        private static DataTable Rows(frmReport list)
+        {
+            return ((DataSet)Support.Field(list, "dsMain")).Tables[0];
+        }
+
+        /// <summary>
+        /// Selects the first row whose column holds the value and clicks a menu item on it.
+        /// </summary>
+        private static frmReport LookUp(frmReport list, string column, string value, string handler)
+        {
+            DataGridView grid = (DataGridView)Support.Field(list, "gridReport");
+            grid.ClearSelection();
+            grid.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells[column].Value) == value).Selected = true;
+            return Opened<frmReport>(list, handler);
         }
 
         [Test]
@@ -260,23 +300,37 @@ namespace Tests
         {
             Settings settings = Support.Fresh();
             ImportStandardLog();
-            Assert.AreEqual(3, CallList(settings, r => { }).Rows.Count);
-            Assert.AreEqual(1, CallList(settings, r => r.CallTypes = "O").Rows.Count);
-            Assert.AreEqual(2, CallList(settings, r => r.CallTypes = "IT").Rows.Count);
-            Assert.AreEqual(0, CallList(settings, r => { r.StartDate = new DateTime(2014, 1, 1); r.EndDate = new DateTime(2014, 2, 1); }).Rows.Count);
-            Assert.AreEqual(2, CallList(settings, r => r.LookupNumber = "1234").Rows.Count);
-            Assert.AreEqual(2, CallList(settings, r => r.Station = "221").Rows.Count);
+            frmMain main = ReportingTab(settings);
+            try
+            {
+                frmReport all = Opened<frmReport>(main, "cmdReport_Click");
+                Assert.AreEqual(3, Rows(all).Rows.Count);
+                ((RadioButton)Support.Field(main, "radCallFilterOutgoing")).Checked = true;
+                Assert.AreEqual(1, Rows(Opened<frmReport>(main, "cmdReport_Click")).Rows.Count);
+                ((RadioButton)Support.Field(main, "radCallFilterIncoming")).Checked = true;
+                ((CheckBox)Support.Field(main, "chkCallFilterIncomingTransferred")).Checked = true;
+                Assert.AreEqual(2, Rows(Opened<frmReport>(main, "cmdReport_Click")).Rows.Count);
+                ((RadioButton)Support.Field(main, "radPeriodBetween")).Checked = true;
+                ((DateTimePicker)Support.Field(main, "dtpFrom")).Value = new DateTime(2014, 1, 1);
+                ((DateTimePicker)Support.Field(main, "dtpTo")).Value = new DateTime(2014, 2, 1);
+                Assert.AreEqual(0, Rows(Opened<frmReport>(main, "cmdReport_Click")).Rows.Count);
 
-            frmReport list = new frmReport();
-            list.appSettings = settings;
-            list.Database = settings.DatabasePath;
-            list.Show();
-            string csv = Path.Combine(Support.Home, "export.csv");
-            Assert.IsTrue((bool)Support.Call(list, "exportGrid", csv, Support.Field(list, "gridReport")));
-            string[] lines = File.ReadAllLines(csv);
-            Assert.AreEqual("Date/Time,Line,Ext,<=>,Result,No. Called,Incoming No.,Ring Time,Hold Time,Call Time", lines[0]);
-            Assert.AreEqual(4, lines.Length);
-            list.Close();
+                Assert.AreEqual(2, Rows(LookUp(all, "Incoming No.", "5551234", "lookupCallerToolStripMenuItem_Click")).Rows.Count);
+                Assert.AreEqual(1, Rows(LookUp(all, "No. Called", "5559876", "lookupCalledNumberToolStripMenuItem_Click")).Rows.Count);
+                Assert.AreEqual(2, Rows(LookUp(all, "Ext", "221", "allCallsToThisStationToolStripMenuItem_Click")).Rows.Count);
+
+                string csv = Path.Combine(Support.Home, "export.csv");
+                Assert.IsTrue((bool)Support.Call(all, "exportGrid", csv, Support.Field(all, "gridReport")));
+                string[] lines = File.ReadAllLines(csv);
+                Assert.AreEqual("Date/Time,Line,Ext,<=>,Result,No. Called,Incoming No.,Ring Time,Hold Time,Call Time", lines[0]);
+                Assert.AreEqual(4, lines.Length);
+            }
+            finally
+            {
+                foreach (Form f in Application.OpenForms.OfType<frmReport>().ToArray())
+                    f.Close();
+                main.Close();
+            }
         }
 
         [Test]
@@ -284,19 +338,18 @@ namespace Tests
         {
             Settings settings = Support.Fresh();
             ImportStandardLog();
+            frmMain main = ReportingTab(settings);
+            ((RadioButton)Support.Field(main, "radCallFilterIncoming")).Checked = true;
             foreach (int reportNo in new[] { 2, 3, 4 })
             {
-                frmCrystalViewer viewer = new frmCrystalViewer();
-                viewer.appSettings = settings;
-                viewer.Database = settings.DatabasePath;
-                viewer.ReportNo = reportNo;
-                viewer.CallTypes = "I";
-                viewer.Show();
+                ((ComboBox)Support.Field(main, "cmbAdvancedReport")).SelectedIndex = reportNo - 2;
+                frmCrystalViewer viewer = Opened<frmCrystalViewer>(main, "cmdAdvanced_Click");
                 string text = ((Control)Support.Field(viewer, "crvMain")).Text;
                 viewer.Close();
                 StringAssert.Contains("1 records", text);
                 StringAssert.Contains(new[] { "", "", "Overview.rpt", "ExtensionOverview.rpt", "LineOverview.rpt" }[reportNo], text);
             }
+            main.Close();
         }
 
         [Test]
@@ -304,12 +357,12 @@ namespace Tests
         {
             Settings settings = Support.Fresh();
             ImportStandardLog();
-            frmMain main = MainForm(settings);
-            typeof(frmMain).GetField("mDatabase", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(main, settings.DatabasePath);
-            Support.Call(main, "ShowCallDetailReport", new DateTime(), new DateTime(), "", "", "", "");
-            frmReportViewer viewer = Application.OpenForms.OfType<frmReportViewer>().Last();
+            frmMain main = ReportingTab(settings);
+            ((ComboBox)Support.Field(main, "cmbAdvancedReport")).SelectedItem = "Call Detail Report";
+            frmReportViewer viewer = Opened<frmReportViewer>(main, "cmdAdvanced_Click");
             string[] lines = viewer.Viewer.Text.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
             viewer.Close();
+            main.Close();
             // station subtotals: 221 rings 00:00:12 + 00:00:03 and talks 00:02:30 + 00:00:40
             string[] subtotals = lines.Where(l => !l.Contains("-20") && l.Contains(" 00:")).Select(l => string.Join(" ", l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))).ToArray();
             CollectionAssert.Contains(subtotals, "221 00:00:15 00:00:00 00:03:10", string.Join("\n", lines));
@@ -318,11 +371,64 @@ namespace Tests
         }
 
         [Test]
-        public void B13_CheckinFinishesOfflineAndTheWorkerRunsIt()
+        public void B13_CheckinRunsOnTheWorkerOfflineAndTracesItsHardwareQueries()
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            Support.Call(ProgramType, "DoCheckin");
-            Assert.Less(watch.Elapsed.TotalSeconds, 120);
+            // the program copied beside a .config naming a trace file, as a user sets it
+            Support.Fresh(DateTime.Now.AddDays(-10));
+            string dir = Path.Combine(Support.Home, "traced");
+            Directory.CreateDirectory(dir);
+            string exe = Path.Combine(dir, "BCMCallLogger.exe");
+            string trace = Path.Combine(dir, "trace.log");
+            File.Copy(typeof(Settings).Assembly.Location, exe, true);
+            File.WriteAllText(exe + ".config", File.ReadAllText(typeof(Settings).Assembly.Location + ".config")
+                .Replace("key=\"traceFile\" value=\"\"", "key=\"traceFile\" value=\"" + trace + "\""));
+            Process run = Support.Start("", exe);
+            try
+            {
+                Assert.IsTrue(Support.PressReturnIn("Demo license", 30), "demo days shown");
+                Stopwatch watch = Stopwatch.StartNew();
+                while (!(File.Exists(trace) && File.ReadAllText(trace).Contains("GetWindowsSerialNumber() threw")) && watch.Elapsed.TotalSeconds < 60)
+                    System.Threading.Thread.Sleep(250);
+                StringAssert.Contains("GetCpuIds() threw NotImplementedException", File.ReadAllText(trace));
+                StringAssert.Contains("GetWindowsSerialNumber() threw", File.ReadAllText(trace));
+                // its stages passed without a message box (which would hold the worker before these
+                // lines) and the program goes on
+                System.Threading.Thread.Sleep(1000);
+                Assert.IsFalse(run.HasExited);
+            }
+            finally
+            {
+                Run.Kill(run);
+            }
+        }
+
+        [Test]
+        public void B5_CreateDatabaseMakesTheNewAccessDatabaseTheOneInUse()
+        {
+            Settings settings = Support.Fresh();
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Support.Home;
+            try
+            {
+                File.WriteAllText("master.md_", "template");
+                frmMain main = MainForm(settings);
+                using (FormDriver driver = new FormDriver(f =>
+                {
+                    if (f.Text != "Choose location for database") return false;
+                    Func<Control, IEnumerable<Control>> all = null;
+                    all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
+                    all(f).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+                    return true;
+                }))
+                    Support.Click(main, "cmdCreateDB_Click");
+                Assert.AreEqual("template", File.ReadAllText(new Settings().DatabasePath));
+                Assert.AreEqual("access", new Settings().DatabaseType);
+                Assert.AreEqual("access", Support.Field(main, "mDatabaseType"));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
         }
 
         [Test]
@@ -333,7 +439,7 @@ namespace Tests
             string about = null;
             using (FormDriver driver = new FormDriver(f => { if (!(f is frmAbout)) return false; about = ((Label)Support.Field(f, "lblAbout")).Text; f.Close(); return true; }))
                 Support.Click(main, "mnuHelpAbout_Click");
-            StringAssert.Contains("Version 1.0.0", about);
+            StringAssert.Contains("Version 1.0.0\n", about);
         }
 
         [Test]

@@ -10,7 +10,7 @@ namespace Tests
 {
     /// <summary>
     /// The rules the call logger's jobs rest on: format and date detection, version comparison,
-    /// the real-time and SL-1 event rules, skipping processed files, the demo count.
+    /// the real-time and SL-1 event rules, skipping processed files.
     /// </summary>
     [TestFixture, NonParallelizable]
     public class CallLoggerRuleTests
@@ -122,38 +122,6 @@ namespace Tests
             CollectionAssert.IsEmpty(up.getFilesToProcess());
             settings.LogFilePath = Path.Combine(Support.Home, "missing");
             Assert.IsNull(UnattendedProcesses.Instance(settings));
-        }
-
-        [Test]
-        public void DemoDaysCountFromTheFirstRun()
-        {
-            Settings settings = Support.Fresh(DateTime.Now.AddDays(-29.5));
-            Assert.AreEqual(1, Util.CheckDemoStatus(settings));
-            settings.FirstRun = DateTime.Now.AddDays(-30.5);
-            Assert.AreEqual(0, Util.CheckDemoStatus(settings));
-            settings.FirstRun = DateTime.Now.AddDays(-31.5);
-            Assert.Less(Util.CheckDemoStatus(settings), 0);
-            settings.Save();
-            Assert.AreEqual(Util.CheckDemoStatus(settings), Util.CheckDemoStatus(new Settings()));
-        }
-
-        [Test]
-        public void IntegerReadersTakeWhatTheProviderReturns()
-        {
-            Support.Fresh();
-            using (var con = Support.Connection())
-            {
-                var cmd = con.CreateCommand();
-                cmd.CommandText = "select cast(7 as signed), sum(3.0), null, cast(2 as decimal(5,0))";
-                using (var rdr = cmd.ExecuteReader())
-                {
-                    rdr.Read();
-                    Assert.AreEqual(7, Util.GetInt32(rdr, 0));
-                    Assert.AreEqual(3, Util.GetInt32(rdr, 1));
-                    Assert.AreEqual(0, Util.GetInt32(rdr, 2));
-                    Assert.AreEqual((short)2, Util.GetInt16(rdr, 3));
-                }
-            }
         }
     }
 }

@@ -157,28 +157,34 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs a program from the build output in a process of its own with this test's settings.
+        /// Runs the program in a process of its own with this test's settings: the build output's,
+        /// or a copy elsewhere (with its own .config) that loads its assemblies from the output.
         /// </summary>
-        public static Process Start(string args)
+        public static Process Start(string args, string exe = null)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(Settings).Assembly.Location + "\" " + args);
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + (exe ?? typeof(Settings).Assembly.Location) + "\" " + args);
             info.UseShellExecute = false;
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
+            info.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(typeof(Settings).Assembly.Location);
             return Process.Start(info);
         }
 
         /// <summary>
-        /// Finds an X window by its exact title and presses Return in it.
+        /// Finds an X window by its exact title and presses a key (Return by default) in it until
+        /// the window is gone; false if it never showed or stayed.
         /// </summary>
-        public static bool PressReturnIn(string title, int seconds)
+        public static bool PressReturnIn(string title, int seconds, string key = "Return")
         {
+            bool seen = false;
             for (int i = 0; i < seconds * 4; i++)
             {
                 string id = Run("xdotool", "search --name \"^" + title + "$\"").Split('\n').FirstOrDefault(s => s.Trim().Length > 0);
+                if (id == null && seen)
+                    return true;
                 if (id != null)
                 {
-                    Run("xdotool", "windowactivate --sync " + id.Trim() + " key --window " + id.Trim() + " Return");
-                    return true;
+                    seen = true;
+                    Run("xdotool", "windowfocus --sync " + id.Trim() + " key " + key);
                 }
                 System.Threading.Thread.Sleep(250);
             }

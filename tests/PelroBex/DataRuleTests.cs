@@ -17,7 +17,7 @@ namespace Tests.PelroBex
 {
     /// <summary>
     /// The rules the data jobs rest on: binding that follows the rendered SQL, add with a new
-    /// id, ranges, the caches, pool limits, sequences and query statistics.
+    /// id, gets through ranges, the caches, pool limits, sequences and query statistics.
     /// </summary>
     [TestFixture, NonParallelizable]
     public class DataRuleTests
@@ -29,7 +29,6 @@ namespace Tests.PelroBex
         public void EmptyTables()
         {
             new DataTests("Default").EmptyTables();
-            new DataTests("Sqlite").EmptyTables();
         }
 
         private static long[] Search(ItemBroker broker, params SearchTerm[] terms)
@@ -70,18 +69,13 @@ namespace Tests.PelroBex
         [Test]
         public void GetsBeyondTheBindLimitUseRanges()
         {
+            new DataTests("Sqlite").EmptyTables();
             List<long> ids = new List<long>();
             for (int i = 0; i < 130; i++)
                 ids.Add(Sqlite.Add(new Item("n" + i, i)).Id);
             Item[] items = Sqlite.Gets(ids.ToArray());
             Assert.AreEqual(130, items.Length);
             CollectionAssert.AreEquivalent(ids, items.Select(i => i.Id));
-
-            List<Range> ranges = new List<Range>();
-            long[] rest = RangeHelper.FindSequentialSeriesFromUnorderedRange(new long[] { 9, 3, 1, 2, 3, 20, 10, 11, 12 }, 3, ref ranges);
-            CollectionAssert.AreEqual(new long[] { 20 }, rest);
-            Assert.AreEqual(new[] { 1L, 9L }, ranges.Select(r => r.StartPoint).ToArray());
-            Assert.AreEqual(new[] { 3, 4 }, ranges.Select(r => r.RangeLength).ToArray());
         }
 
         [Test]

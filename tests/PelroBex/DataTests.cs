@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.Odbc;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using NUnit.Framework;
 using PelroBex.Data;
 using PelroBex.Data.Pool;
@@ -35,6 +36,8 @@ namespace Tests.PelroBex
         [SetUp]
         public void EmptyTables()
         {
+            if (mBroker == "Sqlite" && RuntimeInformation.ProcessArchitecture != Architecture.X64)
+                Assert.Ignore("System.Data.SQLite.Core 1.0.111 ships its native SQLite.Interop.dll for linux-x64 only");
             using (IDbConnection con = ConnectionProvider.Instance().GetConnection(mBroker == "Default" ? "MariaDb" : "Sqlite"))
             {
                 IDbCommand cmd = con.CreateCommand();

@@ -75,8 +75,8 @@ namespace BCMCallLogger
                 case "NORSTARCLID":
                 case "NORSTARALL":
                 case "EMPTYLOG":
-                    // The format is detected only while unset. On the shared parser a detected
-                    // culture then stays for later files.
+                    // The format is detected only while unset; callers clear it before each file
+                    // whose format is to be detected.
                     if (this.DateFormat == null)
                     {
                         this.DateFormat = this.CheckDateFormat(strFileName);

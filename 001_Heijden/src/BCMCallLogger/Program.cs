@@ -533,8 +533,9 @@ namespace BCMCallLogger
                             Util.StampLog("ERROR - Demo license expired.", "Error");
                             Console.WriteLine("ERROR - Demo license expired");
                         }
-                        // Process exit code: -1 for an error or an expired demo, 0 when nothing
-                        // needed processing, otherwise the number of log files processed.
+                        // Process exit code: -1 for an expired demo or a missing log folder, -2 when
+                        // an import failed, 0 when nothing needed processing, otherwise the number
+                        // of log files processed.
                         Environment.Exit(exitcode);
 
                         break;

@@ -1427,6 +1427,10 @@ namespace BCMCallLogger
 						{
 							cp.DateFormat = CultureInfo.GetCultureInfo("en-US");
 						}
+						else
+						{
+							cp.DateFormat = null;
+						}
 						cp.ActiveConnection = activeConnection;
 
 						if (File.Exists(selectedFile))
@@ -1542,6 +1546,10 @@ namespace BCMCallLogger
 					else if (radDateFormatUS.Checked)
 					{
 						cp.DateFormat = new CultureInfo("en-US");
+					}
+					else
+					{
+						cp.DateFormat = null;
 					}
 					cp.ActiveConnection = activeConnection;
 					cp.ParseFile(Path.Combine(mLogPath, clistFilesToProcess.CheckedItems[i].ToString()));
@@ -1868,10 +1876,12 @@ namespace BCMCallLogger
 
 						// make that the database to use
 						mDatabase = saveDatabase.FileName;
+						mDatabaseType = "access";
 						lblDBLocationValue.Text = mDatabase;
 
 						// store data in settings
 						appSettings.DatabasePath = mDatabase;
+						appSettings.DatabaseType = mDatabaseType;
 						appSettings.Save();
 					}
 					catch (Exception)

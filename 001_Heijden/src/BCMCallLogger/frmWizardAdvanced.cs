@@ -85,11 +85,6 @@ namespace BCMCallLogger
 
         private void cmdOK_Click(object sender, EventArgs e)
         {
-            if (txtConnectionString.Text.Trim() == "")
-            {
-                MessageBox.Show("Enter the database file or connection string.", "BCM Call Logger", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                return;
-            }
             _connectionString = txtConnectionString.Text.Trim();
             _dbType = cmbType.SelectedItem.ToString();
             DialogResult = DialogResult.OK;

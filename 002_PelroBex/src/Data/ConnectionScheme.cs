@@ -671,10 +671,10 @@ namespace PelroBex.Data
                     }
                     else if(reader.GetDataTypeName(reader.GetOrdinal(ordinal)) == DBTYPE_BIGINT)//MySQL returns a bigint for COUNT()
                     {
-                        return checked((int)reader.GetInt64(reader.GetOrdinal(ordinal)));
+                        return (int)reader.GetInt64(reader.GetOrdinal(ordinal));
                     }
-                    // Any other type, including 64-bit columns, must be accepted by the reader's
-                    // GetInt32 or an InvalidCastException is raised.
+                    // Any other type must be accepted by the reader's GetInt32 or an
+                    // InvalidCastException is raised.
                     return reader.GetInt32(reader.GetOrdinal(ordinal));
                 }
                 catch(InvalidCastException e)

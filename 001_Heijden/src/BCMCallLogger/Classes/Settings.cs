@@ -8,8 +8,8 @@ namespace BCMCallLogger.Classes
     /// <summary>
     /// The program's settings, kept as plain "name=value" lines in BCMCallLogger/settings.txt
     /// under the user's application data folder. Loaded on construction; Save writes them back.
-    /// The first run is recorded the first time the settings are created, and the demo days are
-    /// counted from it.
+    /// The first run is recorded when the settings file is created, and the demo days are counted
+    /// from it; a settings file without a readable first run counts the demo as ended.
     /// </summary>
     public class Settings
     {
@@ -33,7 +33,8 @@ namespace BCMCallLogger.Classes
         public Settings()
         {
             Dictionary<String, String> values = new Dictionary<String, String>();
-            if (File.Exists(FileName))
+            bool exists = File.Exists(FileName);
+            if (exists)
             {
                 foreach (String line in File.ReadAllLines(FileName))
                 {
@@ -55,11 +56,15 @@ namespace BCMCallLogger.Classes
             LicenseCode = LicenseCode ?? "";
 
             String firstRun;
-            if (!values.TryGetValue("FirstRun", out firstRun) ||
-                !DateTime.TryParseExact(firstRun, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out FirstRun))
+            if (!exists)
             {
                 FirstRun = DateTime.Now;
                 Save();
+            }
+            else if (!values.TryGetValue("FirstRun", out firstRun) ||
+                !DateTime.TryParseExact(firstRun, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out FirstRun))
+            {
+                FirstRun = DateTime.MinValue;
             }
         }
 

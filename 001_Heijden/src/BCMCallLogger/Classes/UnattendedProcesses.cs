@@ -86,13 +86,15 @@ namespace BCMCallLogger.Classes
                     {
                         CallParser callParser = CallParser.Instance();
 
-                        // Only "en-GB" and "en-US" set the culture. Any other value, including "",
-                        // leaves whatever the shared parser already held.
+                        // "en-GB" and "en-US" set the culture. Any other value, including "", clears
+                        // it, so the parser detects each file's format from that file.
                         switch (mDateFormat)
                         {
                             case "en-GB": callParser.DateFormat = System.Globalization.CultureInfo.GetCultureInfo("en-GB");
                                 break;
                             case "en-US": callParser.DateFormat = System.Globalization.CultureInfo.GetCultureInfo("en-US");
+                                break;
+                            default: callParser.DateFormat = null;
                                 break;
                         }
 

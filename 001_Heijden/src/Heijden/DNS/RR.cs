@@ -38,10 +38,5 @@ namespace Heijden.DNS
 			RECORD.RR = this;
 			rr.Position = end;
 		}
-
-		public override string ToString()
-		{
-			return string.Format("{0,-32} {1}\t{2}\t{3}\t{4}", NAME, TTL, Class, Type, RECORD);
-		}
 	}
 }

@@ -69,7 +69,7 @@ namespace Heijden.DNS
 							int received = socket.Receive(buffer);
 							byte[] data = new byte[received];
 							Array.Copy(buffer, data, received);
-							Response response = new Response(server, data);
+							Response response = new Response(data);
 							if (response.ID == id)
 								return response;
 						}

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net;
 
 namespace Heijden.DNS
 {
@@ -9,7 +8,6 @@ namespace Heijden.DNS
 	/// </summary>
 	public class Response
 	{
-		public IPEndPoint Server;
 		public ushort ID;
 		public int RCODE;
 		public string Error = "";
@@ -21,9 +19,8 @@ namespace Heijden.DNS
 		{
 		}
 
-		public Response(IPEndPoint server, byte[] data)
+		public Response(byte[] data)
 		{
-			Server = server;
 			RecordReader rr = new RecordReader(data);
 			ID = rr.ReadUInt16();
 			ushort flags = rr.ReadUInt16();

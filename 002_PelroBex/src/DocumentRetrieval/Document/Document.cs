@@ -3,7 +3,7 @@ using System.IO;
 namespace PelroBex.DocumentRetrieval.Document
 {
 	/// <summary>
-	/// A document a source found: how to render it into a stream, and how long it is.
+	/// A document a source found, and how to render it into a stream.
 	/// </summary>
 	public class Document
 	{
@@ -12,22 +12,15 @@ namespace PelroBex.DocumentRetrieval.Document
 		public delegate long LengthMethod();
 
 		protected RenderMethod mRender;
-		protected LengthMethod mLength;
 
 		public Document(RenderMethod render, LengthMethod length)
 		{
 			mRender = render;
-			mLength = length;
 		}
 
 		public Stream Render(char[] parameters)
 		{
 			return mRender(parameters);
-		}
-
-		public long Length
-		{
-			get { return mLength(); }
 		}
 	}
 }

@@ -7,7 +7,6 @@ namespace PelroBex.Data.Xml.XQuery
 	public interface IXQuery
 	{
 		string InputXMLFileName { get; set; }
-		string InputXMLFromText { get; set; }
 		string XQueryFromText { get; set; }
 		string OutputMethod { get; set; }
 		bool OutputIndent { get; set; }

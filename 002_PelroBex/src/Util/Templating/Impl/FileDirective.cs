@@ -6,8 +6,7 @@ using System.Web;
 
 namespace PelroBex.Util.Templating.Impl {
 	/// <summary>
-	/// cdp:File file="name": the contents of the file, found from the current request's page when
-	/// there is one, else from the application's folder.
+	/// cdp:File file="name": the contents of the file, found from the current request's page.
 	/// </summary>
 	public class FileDirective : ConditionalDirective
 	{
@@ -17,10 +16,7 @@ namespace PelroBex.Util.Templating.Impl {
 			if (!arguments.ContainsKey("file") || arguments["file"].Length == 0)
 				throw new ArgumentException("a file argument is required");
 			string file = arguments["file"];
-			string path = HttpContext.Current != null
-				? HttpContext.Current.Server.MapPath(file)
-				: Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
-			return File.ReadAllText(path);
+			return File.ReadAllText(HttpContext.Current.Server.MapPath(file));
 		}
 	}
 }
