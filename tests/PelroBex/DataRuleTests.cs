@@ -101,6 +101,27 @@ namespace Tests.PelroBex
         }
 
         [Test]
+        public void RelationshipLookupExpiresACachedObjectByItsOwnTimestamp()
+        {
+            Item a = (Item)MariaDb.Add(new Item("tool", 1));
+            Item b = (Item)MariaDb.Add(new Item("tool", 2));
+            Support.Execute("update item set modified = '2020-01-01' where id = " + a.Id, "update item set modified = '2020-01-02' where id = " + b.Id);
+            MariaDb.UnloadAll();
+            MariaDb.Get(b.Id);
+            SearchCriteria tools = SearchCriteria.GetSearchCriteria(MariaDb, "ByName", "tool");
+
+            // only b is cached, behind the uncached a: unchanged, it stays
+            Assert.AreEqual(new[] { a.Id, b.Id }, MariaDb.GetRelationship(tools).Relations);
+            Assert.IsTrue(Cache.Instance(MariaDb).Contains(b.Id));
+
+            // changed (with a now holding b's old timestamp), it goes
+            Support.Execute("update item set modified = '2020-01-02' where id = " + a.Id, "update item set Quantity = 9, modified = '2020-01-03' where id = " + b.Id);
+            MariaDb.UnloadRelationship(tools);
+            MariaDb.GetRelationship(tools);
+            Assert.AreEqual(9, MariaDb.Get(b.Id).Quantity);
+        }
+
+        [Test]
         public void PoolWaitsForAReleasedConnectionThenGivesUp()
         {
             ConnectionPool pool = ConnectionPool.Instance("Pool");

@@ -74,6 +74,17 @@ namespace Tests.PelroBex
         }
 
         [Test]
+        public void P10_BrokerWebMethodsUseTheApplicationsCaches()
+        {
+            Support.Execute("insert into item (id, modified, Name, Quantity) values (2, now(), 'saw', 1)");
+            StringAssert.Contains("saw (1)", Get("/item/view/2.do").Body);
+            Support.Execute("update item set Quantity = 4 where id = 2");
+            StringAssert.Contains("saw (1)", Get("/item/view/2.do").Body);
+            HttpHelper.UseWebService("http://127.0.0.1:18480/Items.asmx", "http://schemas.example/tornenia/xmlns-2.4-schema", "UnloadAll");
+            StringAssert.Contains("saw (4)", Get("/item/view/2.do").Body);
+        }
+
+        [Test]
         public void P14_ActionHandlerActsFromCode()
         {
             ViewRecordingAction.Seen.Clear();
@@ -121,7 +132,9 @@ namespace Tests.PelroBex
             RobustHttpResponse forum = Get("/forum/index.php");
             Assert.AreEqual(HttpStatusCode.OK, forum.ResponseCode);
             StringAssert.Contains("forum_session=abc123", forum.Headers["Set-Cookie"]);
-            StringAssert.StartsWith("<html><body><p>forum index</p><img src=\"http://forums.partner.example/logo.png\"><a href=\"/forum/index.php?x=1\">", forum.Body);
+            // the upstream's bytes pass unchanged: read as the declared ISO-8859-1, they are its UTF-8
+            StringAssert.StartsWith("<html><body><p>forum index, café</p><img src=\"http://forums.partner.example/logo.png\"><a href=\"/forum/index.php?x=1\">",
+                Encoding.UTF8.GetString(StringHelper.ISO88591.GetBytes(forum.Body)));
             Assert.AreEqual(HttpStatusCode.NotFound, Get("/forum/missing.php").ResponseCode);
         }
 

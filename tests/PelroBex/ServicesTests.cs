@@ -158,11 +158,11 @@ namespace Tests.PelroBex
             string file = Get(18451, "/hello.txt?x=1");
             StringAssert.StartsWith("HTTP/1.1 200 OK\r\n", file);
             StringAssert.Contains("Content-Type: text/plain", file);
-            StringAssert.EndsWith("\r\n\r\nhello from the document root\n", file);
+            StringAssert.EndsWith("\r\n\r\nhello from the document root, café\n", file);
             StringAssert.StartsWith("HTTP/1.1 404", Get(18451, "/missing.txt"));
             StringAssert.StartsWith("HTTP/1.1 404", Get(18451, "/../App.config"));
 
-            StringAssert.EndsWith("hello from the document root\n", Get(18452, "/hello.txt"));
+            StringAssert.EndsWith("\r\n\r\nhello from the document root, café\n", Get(18452, "/hello.txt"));
             StringAssert.Contains("X-Test: yes", Get(18453, "/anything"));
             StringAssert.Contains("{exceptionSummary}", Raw(18454, "resource://GalnoMex/PelroBex.Resources.Email.ExceptionTemplate.html"));
             Assert.AreEqual("Not found.", Raw(18454, "resource://GalnoMex/No.Such.Resource"));

@@ -41,6 +41,17 @@ namespace Tests.PelroBex
             Assert.AreEqual(2L, Broker.GetRelationshipCount(nails));
         }
 
+        [Test]
+        public void BrokerAddsWithAnIdAndWritesIntoTheDocument()
+        {
+            Note saw = new Note { Id = 10, Title = "saw" };
+            Assert.AreEqual(10, Broker.Add(saw).Id);
+            saw.Title = "big saw";
+            Broker.Write(saw);
+            Broker.UnloadAll();
+            Assert.AreEqual("big saw", Broker.Get(10).Title);
+        }
+
         private static IDbCommand Command(IDbConnection con, string text, params string[] parameters)
         {
             IDbCommand cmd = con.CreateCommand();

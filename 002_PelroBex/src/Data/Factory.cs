@@ -637,8 +637,8 @@ namespace PelroBex.Data {
 
             try {
                 object result = command.ExecuteScalar();
-                // The scalar is unboxed as int, so a driver that returns a long or decimal count
-                // throws InvalidCastException here, and a DBNull result counts as 0.
+                // Whatever integer or decimal type the driver returns for the count is converted
+                // to long; a DBNull result counts as 0.
                 return result == DBNull.Value ? 0 : Convert.ToInt64(result);
             } catch (System.Data.Common.DbException dbe) {
                 throw new FactoryActionFailureException("An exception occurred running " +

@@ -39,6 +39,10 @@ namespace PelroBex.Data {
             }
         }
 
+        ///<summary>The application's broker of this type and name (this one, or the one registered or made
+        /// before it), whose caches every instance uses: ASP.NET constructs a new broker for each web method call.</summary>
+        protected WebServiceRelationshipCachingBroker<T> Shared { get { return Instance(GetType(), mName); } }
+
         ///<summary>Connect to the Configuration instance to read the Broker instance's configuration data.</summary>
         protected BrokerConfiguration mConfiguration = null;
         public BrokerConfiguration BrokerConfiguration {
@@ -64,13 +68,13 @@ namespace PelroBex.Data {
         public T[] Gets(long[] ids) {
             if (ids == null) throw new System.NullReferenceException("A null ID array was passed into Gets");
             T[] convertedCacheableList = new T[ids.Length];
-            System.Array.Copy (Util.Cache.Cache.Instance (this).Gets (ids), convertedCacheableList, ids.Length);
+            System.Array.Copy (Util.Cache.Cache.Instance (Shared).Gets (ids), convertedCacheableList, ids.Length);
             return convertedCacheableList;
         }
 
         public T[] Gets(AbstractedDatasourceConnection connection, long[] ids) {
             T[] convertedCacheableList = new T[ids.Length];
-            System.Array.Copy (Util.Cache.Cache.Instance (this).Gets (connection, ids), convertedCacheableList, ids.Length);
+            System.Array.Copy (Util.Cache.Cache.Instance (Shared).Gets (connection, ids), convertedCacheableList, ids.Length);
             return convertedCacheableList;
         }
 
@@ -94,11 +98,11 @@ namespace PelroBex.Data {
         ///<param name="id">The Item's ID (where 0 = Unspawned).</param>
         [WebMethod]
         public T Get(long id) {
-            return (T) (object) Util.Cache.Cache.Instance(this).Get(id);
+            return (T) (object) Util.Cache.Cache.Instance(Shared).Get(id);
         }
 
         public T Get(AbstractedDatasourceConnection connection, long id) {
-            return (T) (object) Util.Cache.Cache.Instance(this).Get(connection, id);
+            return (T) (object) Util.Cache.Cache.Instance(Shared).Get(connection, id);
         }
 
         public Cacheable[] GetsUncached(long[] ids) {
@@ -112,10 +116,10 @@ namespace PelroBex.Data {
         ///<param name="criteria">The Criteria.</param>
         [WebMethod]
         public Relationship GetRelationship(SearchCriteria criteria) {
-            return RelationshipCache.Instance(this).GetRelationship(criteria);
+            return RelationshipCache.Instance(Shared).GetRelationship(criteria);
         }
         public Relationship GetRelationship(AbstractedDatasourceConnection connection, SearchCriteria criteria) {
-            return RelationshipCache.Instance(this).GetRelationship(connection, criteria);
+            return RelationshipCache.Instance(Shared).GetRelationship(connection, criteria);
         }
         public Relationship GetUncachedRelationship(SearchCriteria criteria) {
             return GetFactory().GetUncachedRelationship(criteria);
@@ -128,10 +132,10 @@ namespace PelroBex.Data {
         ///<param name="criteria">The Criteria.</param>
         [WebMethod]
         public long GetRelationshipCount(SearchCriteria criteria) {
-            return RelationshipCountCache.Instance(this).GetRelationshipCount(criteria);
+            return RelationshipCountCache.Instance(Shared).GetRelationshipCount(criteria);
         }
         public long GetRelationshipCount(AbstractedDatasourceConnection connection, SearchCriteria criteria) {
-            return RelationshipCountCache.Instance(this).GetRelationshipCount(connection, criteria);
+            return RelationshipCountCache.Instance(Shared).GetRelationshipCount(connection, criteria);
         }
         public long GetUncachedRelationshipCount(SearchCriteria criteria) {
             return GetFactory().GetUncachedRelationshipCount(criteria);
@@ -145,40 +149,40 @@ namespace PelroBex.Data {
         ///<param name="cacheable">The Object to be unloaded.</param>
         [WebMethod]
         public void Unload(T cacheable) {
-            Util.Cache.Cache.Instance(this).Unload(new Cacheable[] {(Cacheable) (object) cacheable});
+            Util.Cache.Cache.Instance(Shared).Unload(new Cacheable[] {(Cacheable) (object) cacheable});
         }
         ///<summary>Unload a Relationship.</summary>
         ///<param name="criteria">The Relationship's creating criteria.</param>
         [WebMethod]
         public void UnloadRelationship(SearchCriteria criteria) {
-            RelationshipCache.Instance(this).Unload(criteria);
+            RelationshipCache.Instance(Shared).Unload(criteria);
         }
         ///<summary>Unload Relationship references to a cache entry from the Relationship cache.</summary>
         ///<param name="cacheable">The object in the cache to unload references to.</param>
         [WebMethod]
         public void UnloadRelationshipReferences(T cacheable) {
-            RelationshipCache.Instance(this).UnloadReferences((Cacheable) (object) cacheable);
+            RelationshipCache.Instance(Shared).UnloadReferences((Cacheable) (object) cacheable);
         }
         ///<summary>Unload a Relationship Count.</summary>
         ///<param name="criteria">The Relationship Count's creating criteria.</param>
         [WebMethod]
         public void UnloadRelationshipCount(SearchCriteria criteria) {
-            RelationshipCountCache.Instance(this).Unload(criteria);
+            RelationshipCountCache.Instance(Shared).Unload(criteria);
         }
         ///<summary>Unload all objects from the cache.</summary>
         [WebMethod]
         public void UnloadAll() {
-            Util.Cache.Cache.Instance(this).UnloadAll();
+            Util.Cache.Cache.Instance(Shared).UnloadAll();
         }
         ///<summary>Unload all Relationships from the cache.</summary>
         [WebMethod]
         public void UnloadAllRelationships() {
-            RelationshipCache.Instance(this).UnloadAll();
+            RelationshipCache.Instance(Shared).UnloadAll();
         }
         ///<summary>Unload all Relationship Counts from the cache.</summary>
         [WebMethod]
         public void UnloadAllRelationshipCounts() {
-            RelationshipCountCache.Instance(this).UnloadAll();
+            RelationshipCountCache.Instance(Shared).UnloadAll();
         }
 
 
@@ -217,7 +221,7 @@ namespace PelroBex.Data {
             if (addmethod == null) throw new PelroBex.Data.FactoryActionFailureException("Cannot invoke Add method on " + factory.FactoryConfiguration.Class + ": it doesn't exist or takes the wrong parameters");
             Cacheable addedCacheable2 = (Cacheable) addmethod.Invoke (factory, new object[] {cacheable, 1, cacheable.Id > 0 ? cacheable.Id : 0L});
             if (addedCacheable2 == null) return null;
-            Util.Cache.Cache.Instance(this).Load(addedCacheable2);
+            Util.Cache.Cache.Instance(Shared).Load(addedCacheable2);
             return addedCacheable2;
         }
     }

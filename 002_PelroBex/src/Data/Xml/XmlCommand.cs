@@ -330,11 +330,11 @@ namespace PelroBex.Data.Xml
 		}
 		
 		/// <summary>
-		/// Always returns 0, whatever the number of nodes touched.
+		/// The number of elements the command touched: 1 for the one inserted, updated or
+		/// deleted, 0 when a delete found none.
 		/// </summary>
 		public int ExecuteNonQuery() {
-            ExecuteQuery();
-            return 0;
+            return ExecuteQuery() == null ? 0 : 1;
 		}
 		
 		public IDataReader ExecuteReader(System.Data.CommandBehavior behavior) {

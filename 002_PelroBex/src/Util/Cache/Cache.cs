@@ -132,11 +132,11 @@ namespace PelroBex.Util.Cache {
         ///<param name="relationship">Relationship to match against.</param>
         public void FeedRelationshipClue(Relationship relationship) {
             lock (mCache) {
-                int i = 0;
+                long[] ids = relationship.Relations;
                 List<long> drop = new List<long>();
-                foreach (long id in relationship.Relations)
-                    if (mCache.ContainsKey(id) && relationship.Modified[i++].Ticks != mCache[id].Modified.Ticks)
-                        drop.Add(id);
+                for (int i = 0; i < ids.Length; i++)
+                    if (mCache.ContainsKey(ids[i]) && relationship.Modified[i].Ticks != mCache[ids[i]].Modified.Ticks)
+                        drop.Add(ids[i]);
                 if (drop.Count > 0) {
                     long[] vanishing = drop.ToArray();
 #if TRACE

@@ -159,8 +159,8 @@ public class ActionHttpHandler : IHttpHandler, IRequiresSessionState {
 	}
 
 	/// <summary>
-	/// Caches one instance per key. The key is the urlParameters array, and a Hashtable compares
-	/// arrays by reference, so a new array from the same path does not hit an existing entry.
+	/// Caches one instance per action type and name, so each request for the same action finds
+	/// the instance made for the first.
 	/// </summary>
 	public static Action GetAction(String[] urlParameters) {
 		// Cached by type and action; the array itself is new on every request.

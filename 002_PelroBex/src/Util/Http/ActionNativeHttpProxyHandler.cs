@@ -52,16 +52,14 @@ namespace PelroBex.Util.Http {
             // starting with http: are left alone.
             string body = new Regex("src='(?!http:)").Replace(staticBody, "src='http://forums.partner.example/");
 
-            MemoryStream bodyStream = new MemoryStream();
-            StreamHelper.WriteStringToStream(bodyStream, body);
-            // Rewound so HandleResponse reads the body from the start.
-            bodyStream.Seek(0, SeekOrigin.Begin);
+            // Encoded as the body was read, which the response then declares.
+            MemoryStream bodyStream = new MemoryStream(response.Encoding.GetBytes(body));
 
             // ASP.NET writes the status line and headers itself: they are set on the response,
             // and only the body goes into its stream.
             context.Response.StatusCode = (int)response.ResponseCode;
             context.Response.ContentType = "text/html";
-            context.Response.ContentEncoding = StringHelper.ISO88591;
+            context.Response.ContentEncoding = response.Encoding;
             foreach (string key in headers.Keys)
                 context.Response.AppendHeader(key, headers[key]);
             StreamHelper.StreamCopy(bodyStream, context.Response.OutputStream);

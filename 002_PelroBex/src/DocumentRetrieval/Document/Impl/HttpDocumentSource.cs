@@ -53,7 +53,7 @@ namespace PelroBex.DocumentRetrieval.Document.Impl {
 			Document.LengthMethod length;
 
 			render = delegate(char[] parameters) {
-				return new MemoryStream(Encoding.Default.GetBytes(response.Body));
+				return new MemoryStream(response.Encoding.GetBytes(response.Body));
 			};
 			
 			length = delegate() {
