@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using NUnit.Framework;
@@ -12,6 +13,7 @@ using PelroBex.Data.Scheme;
 using PelroBex.Data.Search;
 using PelroBex.Data.Search.Sql;
 using PelroBex.Util.Cache;
+using PelroBex.Util.Settings;
 
 namespace Tests.PelroBex
 {
@@ -52,6 +54,34 @@ namespace Tests.PelroBex
             Assert.AreEqual(new[] { c.Id }, Search(MariaDb, new SqlSearchTerm("Name", "gam%", MatchType.Like)));
             SearchTerm literal = new SqlSearchTerm("Quantity > 1", "ignored", MatchType.LiteralStatement);
             Assert.AreEqual(new[] { c.Id }, Search(MariaDb, literal, new SqlSearchTerm("Name", "gamma", MatchType.StrictEquality)));
+        }
+
+        [Test]
+        public void AConsoleApplicationConfiguredAsReadmeSaysServesItsFirstCall()
+        {
+            AppDomainSetup setup = new AppDomainSetup();
+            setup.ApplicationBase = TestContext.CurrentContext.TestDirectory;
+            setup.ConfigurationFile = Path.Combine(setup.ApplicationBase, "PelroBex", "readme.config");
+            AppDomain console = AppDomain.CreateDomain("console", null, setup);
+            try
+            {
+                console.DoCallBack(ConsoleApplication);
+                Assert.AreEqual("console 2, found 1, counted 1", console.GetData("result"));
+            }
+            finally
+            {
+                AppDomain.Unload(console);
+            }
+        }
+
+        private static void ConsoleApplication()
+        {
+            AppSettingsHelper.ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            ItemBroker broker = ItemBroker.Named("Default");
+            Item added = (Item)broker.Add(new Item("console", 2));
+            SearchCriteria byName = SearchCriteria.GetSearchCriteria(broker, "ByName", "console");
+            Item got = broker.Get(added.Id);
+            AppDomain.CurrentDomain.SetData("result", got.Name + " " + got.Quantity + ", found " + broker.GetRelationship(byName).Relations.Length + ", counted " + broker.GetRelationshipCount(byName));
         }
 
         [Test]

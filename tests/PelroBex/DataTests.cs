@@ -43,9 +43,13 @@ namespace Tests.PelroBex
                 IDbCommand cmd = con.CreateCommand();
                 if (mBroker == "Default")
                 {
-                    string schema = string.Join("\n", File.ReadAllLines(Path.Combine(TestContext.CurrentContext.TestDirectory, "PelroBex", "schema-mariadb.sql")).Where(l => !l.StartsWith("--")));
-                    foreach (string sql in schema.Split(';'))
-                        if (sql.Trim().Length > 0) { cmd.CommandText = sql; cmd.ExecuteNonQuery(); }
+                    // the framework's own tables and the example application's item table, as shipped
+                    foreach (string file in new[] { "mariadb-schema.sql", "web/mariadb-schema.sql" })
+                    {
+                        string schema = string.Join("\n", File.ReadAllLines(Path.Combine(HostedTests.Web, "..", file)).Where(l => !l.StartsWith("--")));
+                        foreach (string sql in schema.Split(';'))
+                            if (sql.Trim().Length > 0) { cmd.CommandText = sql; cmd.ExecuteNonQuery(); }
+                    }
                 }
                 else
                 {
@@ -73,6 +77,7 @@ namespace Tests.PelroBex
 
             nails.Quantity = 150;
             Broker.Write(nails);
+            Broker.Write(nails); // unchanged, within the same second
             Broker.UnloadAll();
             Assert.AreEqual(150, Broker.Get(nails.Id).Quantity);
 

@@ -20,7 +20,7 @@ namespace Tests.PelroBex
     [TestFixture, NonParallelizable]
     public class HostedTests
     {
-        private static readonly string Web = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "..", "002_PelroBex", "web"));
+        public static readonly string Web = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..", "..", "002_PelroBex", "web"));
 
         private static void StartScript(string args)
         {

@@ -43,8 +43,10 @@ namespace PelroBex.Util.Settings {
 			else {
 				// "//" finds the first element of that name anywhere in the document, so a section
 				// path with a group ("group/name") is searched as that descendant path.
+				// An undeclared or absent section reads as absent (null), as ConfigurationManager
+				// gives it.
 				XmlNode node = xmlDoc.SelectSingleNode("//" + sectionName);
-				return handler.Create(null, null, node);
+				return handler == null || node == null ? null : handler.Create(null, null, node);
 			}
 		}
 
@@ -88,10 +90,9 @@ namespace PelroBex.Util.Settings {
 					nodePath += "/sectionGroup[@name='" + section[i] + "']";
 				nodePath += "/section[@name='" + section[section.Length - 1] + "']";
 				XmlNode node = xmlDoc.SelectSingleNode(nodePath);
-				// Throws if the section is not declared, since node is then null.
+				// An undeclared section, or one with no type named, has no handler (null).
+				if (node == null) return handler;
 				string typeName = node.Attributes["type",""].Value;
-				// With no type named, this returns null and GetConfig then fails calling Create on
-				// it.
 				if (typeName == null || typeName.Length == 0) return handler;
 
 				// Type.GetType returns null for a type it cannot find, and CreateInstance then
@@ -104,6 +105,7 @@ namespace PelroBex.Util.Settings {
 		protected static object GetAppSettingsFileHandler(string sectionName, IConfigurationSectionHandler parentHandler, XmlDocument xmlDoc) {
 			object result = null;
 			XmlNode node = xmlDoc.SelectSingleNode("//" + sectionName);
+			if (node == null) return null;
 			// Removing "file" keeps the handler from seeing it as an unknown attribute when it
 			// parses the node.
 			XmlAttribute elementAttribute = (XmlAttribute)node.Attributes.RemoveNamedItem("file");

@@ -1,6 +1,5 @@
--- Tables of the PelroBex data tests on MariaDB.
-CREATE TABLE IF NOT EXISTS item (id BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY, modified DATETIME NOT NULL,
-  Name VARCHAR(100) NULL, Quantity INT NOT NULL DEFAULT 0);
+-- The framework's own tables on MariaDB: sequences (Autonumber), counter events
+-- (CounterEventBroker) and the audit log (Logger, LogBroker).
 CREATE TABLE IF NOT EXISTS sequence (name VARCHAR(50) NOT NULL PRIMARY KEY, nextId BIGINT NOT NULL);
 CREATE TABLE IF NOT EXISTS counterEvent (id BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY, modified DATETIME NOT NULL,
   originatingHost VARCHAR(100) NULL, originatingClass VARCHAR(200) NULL, context VARCHAR(200) NULL, counter VARCHAR(100) NULL, value BIGINT NOT NULL);
