@@ -192,7 +192,7 @@ namespace Tests
         {
             Support.Fresh(DateTime.Now.AddDays(-31));
             Process run = Support.Start("");
-            Assert.IsTrue(Support.PressReturnIn("Demo license expired", 30, "Escape"), "licence dialog shown");
+            Assert.IsTrue(Support.PressKeyIn("Demo license expired", 30, "Escape"), "licence dialog shown");
             Assert.IsTrue(run.WaitForExit(30000), "exits after the dialog");
             Assert.AreEqual(0, run.ExitCode);
         }
@@ -385,7 +385,7 @@ namespace Tests
             Process run = Support.Start("", exe);
             try
             {
-                Assert.IsTrue(Support.PressReturnIn("Demo license", 30), "demo days shown");
+                Assert.IsTrue(Support.PressKeyIn("Demo license", 30), "demo days shown");
                 Stopwatch watch = Stopwatch.StartNew();
                 while (!(File.Exists(trace) && File.ReadAllText(trace).Contains("GetWindowsSerialNumber() threw")) && watch.Elapsed.TotalSeconds < 60)
                     System.Threading.Thread.Sleep(250);

@@ -173,7 +173,7 @@ namespace Tests
         /// Finds an X window by its exact title and presses a key (Return by default) in it until
         /// the window is gone; false if it never showed or stayed.
         /// </summary>
-        public static bool PressReturnIn(string title, int seconds, string key = "Return")
+        public static bool PressKeyIn(string title, int seconds, string key = "Return")
         {
             bool seen = false;
             for (int i = 0; i < seconds * 4; i++)

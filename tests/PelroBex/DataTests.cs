@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.Odbc;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using NUnit.Framework;
@@ -41,17 +40,8 @@ namespace Tests.PelroBex
             using (IDbConnection con = ConnectionProvider.Instance().GetConnection(mBroker == "Default" ? "MariaDb" : "Sqlite"))
             {
                 IDbCommand cmd = con.CreateCommand();
-                if (mBroker == "Default")
-                {
-                    // the framework's own tables and the example application's item table, as shipped
-                    foreach (string file in new[] { "mariadb-schema.sql", "web/mariadb-schema.sql" })
-                    {
-                        string schema = string.Join("\n", File.ReadAllLines(Path.Combine(HostedTests.Web, "..", file)).Where(l => !l.StartsWith("--")));
-                        foreach (string sql in schema.Split(';'))
-                            if (sql.Trim().Length > 0) { cmd.CommandText = sql; cmd.ExecuteNonQuery(); }
-                    }
-                }
-                else
+                // MariaDB's tables come from the shipped schemas (Setup)
+                if (mBroker != "Default")
                 {
                     cmd.CommandText = "CREATE TABLE IF NOT EXISTS item (id INTEGER PRIMARY KEY AUTOINCREMENT, modified DATETIME NOT NULL, Name VARCHAR(100), Quantity INT NOT NULL DEFAULT 0)";
                     cmd.ExecuteNonQuery();
