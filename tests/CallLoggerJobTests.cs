@@ -115,29 +115,55 @@ namespace Tests
             settings.LogFilePath = "n/a";
             settings.Save();
             frmMain main = MainForm(new Settings());
-            using (FormDriver driver = new FormDriver(
-                f =>
-                {
-                    if (!(f is frmWizard)) return false;
-                    using (FormDriver advanced = new FormDriver(f2 =>
-                    {
-                        if (!(f2 is frmWizardAdvanced)) return false;
-                        ((frmWizardAdvanced)f2).SetConnectionType("odbc");
-                        ((frmWizardAdvanced)f2).SetConnectionString(Support.Odbc);
-                        Support.Click(f2, "cmdOK_Click");
-                        return true;
-                    }))
-                        Support.Click(f, "cmdDBAdvanced_Click");
-                    Support.Click(f, "cmdNext_Click");
-                    ((TextBox)Support.Field(f, "txtCurrentlySelectedLogPath")).Text = Support.LogDir;
-                    typeof(frmWizard).GetField("mLogPath", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(f, Support.LogDir);
-                    Support.Click(f, "cmdNext_Click");
-                    return true;
-                },
-                f => { if (!(f is frmMain)) return false; f.Close(); return true; }))
+            Action<Form> advancedOdbc = f =>
             {
-                Application.Run(main);
+                using (FormDriver advanced = new FormDriver(f2 =>
+                {
+                    if (!(f2 is frmWizardAdvanced)) return false;
+                    ((frmWizardAdvanced)f2).SetConnectionType("odbc");
+                    ((frmWizardAdvanced)f2).SetConnectionString(Support.Odbc);
+                    Support.Click(f2, "cmdOK_Click");
+                    return true;
+                }))
+                    Support.Click(f, "cmdDBAdvanced_Click");
+            };
+            string[] typesOfFiles = new string[2];
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Support.Home, "wizard")).FullName;
+            File.WriteAllText("master.md_", "template");
+            File.WriteAllText("call_log.mdb", "existing");
+            try
+            {
+                using (FormDriver driver = new FormDriver(
+                    f =>
+                    {
+                        if (!(f is frmWizard)) return false;
+                        // a database file created or chosen after Advanced is an access one
+                        advancedOdbc(f);
+                        using (FormDriver save = new FormDriver(FormDriver.Press("Choose location for database", "Save")))
+                            Support.Click(f, "cmdCreateNew_Click");
+                        typesOfFiles[0] = (string)Support.Field(f, "mDatabaseType");
+                        advancedOdbc(f);
+                        using (FormDriver open = new FormDriver(FormDriver.Press("Open", "Open")))
+                            Support.Click(f, "cmdSelectExisting_Click");
+                        typesOfFiles[1] = (string)Support.Field(f, "mDatabaseType");
+                        advancedOdbc(f);
+                        Support.Click(f, "cmdNext_Click");
+                        ((TextBox)Support.Field(f, "txtCurrentlySelectedLogPath")).Text = Support.LogDir;
+                        typeof(frmWizard).GetField("mLogPath", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(f, Support.LogDir);
+                        Support.Click(f, "cmdNext_Click");
+                        return true;
+                    },
+                    f => { if (!(f is frmMain)) return false; f.Close(); return true; }))
+                {
+                    Application.Run(main);
+                }
             }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+            Assert.AreEqual(new[] { "access", "access" }, typesOfFiles);
             Settings saved = new Settings();
             Assert.AreEqual("odbc", saved.DatabaseType);
             Assert.AreEqual(Support.Odbc, saved.DatabasePath);
@@ -225,6 +251,17 @@ namespace Tests
             using (FormDriver driver = new FormDriver(FormDriver.Answer(DialogResult.OK)))
                 Support.Click(main, "cmdProcessFile_Click");
             Assert.AreEqual(new DateTime(2013, 7, 5, 10, 30, 15), Support.Query("select CallDateTime from calls order by id desc")[0][0]);
+
+            // Norstar All reads the dates in the chosen format; one record is analysed like any other
+            ((RadioButton)Support.Field(main, "radNorstarAll")).Checked = true;
+            ((RadioButton)Support.Field(main, "radDateFormatUK")).Checked = true;
+            ((TextBox)Support.Field(main, "txtFileToProcess")).Text = Support.WriteLog("UkRecord.20250905130000", "---------- 05/09/25 ----------", Support.StandardLog[1]);
+            using (FormDriver driver = new FormDriver(FormDriver.Answer(DialogResult.OK)))
+            {
+                Support.Click(main, "cmdProcessFile_Click");
+                StringAssert.Contains("1 lines of call data analysed", driver.Seen[0]);
+            }
+            Assert.AreEqual(new DateTime(2025, 9, 5, 10, 30, 15), Support.Query("select CallDateTime from calls order by id desc")[0][0]);
         }
 
         [Test]
@@ -412,14 +449,7 @@ namespace Tests
             {
                 File.WriteAllText("master.md_", "template");
                 frmMain main = MainForm(settings);
-                using (FormDriver driver = new FormDriver(f =>
-                {
-                    if (f.Text != "Choose location for database") return false;
-                    Func<Control, IEnumerable<Control>> all = null;
-                    all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
-                    all(f).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
-                    return true;
-                }))
+                using (FormDriver driver = new FormDriver(FormDriver.Press("Choose location for database", "Save")))
                     Support.Click(main, "cmdCreateDB_Click");
                 Assert.AreEqual("template", File.ReadAllText(new Settings().DatabasePath));
                 Assert.AreEqual("access", new Settings().DatabaseType);

@@ -257,6 +257,22 @@ namespace Tests
             };
         }
 
+        /// <summary>
+        /// Presses the button of this text (access keys aside) in the form of this title.
+        /// </summary>
+        public static Func<Form, bool> Press(string title, string button)
+        {
+            return f =>
+            {
+                if (f.Text != title)
+                    return false;
+                Func<Control, IEnumerable<Control>> all = null;
+                all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
+                all(f).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+                return true;
+            };
+        }
+
         public bool Done
         {
             get { return mSteps.Count == 0; }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using NUnit.Framework;
 using PelroBex.Data.Search;
 using PelroBex.Util;
@@ -132,9 +131,9 @@ namespace Tests.PelroBex
             RobustHttpResponse forum = Get("/forum/index.php");
             Assert.AreEqual(HttpStatusCode.OK, forum.ResponseCode);
             StringAssert.Contains("forum_session=abc123", forum.Headers["Set-Cookie"]);
-            // the upstream's bytes pass unchanged: read as the declared ISO-8859-1, they are its UTF-8
-            StringAssert.StartsWith("<html><body><p>forum index, café</p><img src=\"http://forums.partner.example/logo.png\"><a href=\"/forum/index.php?x=1\">",
-                Encoding.UTF8.GetString(StringHelper.ISO88591.GetBytes(forum.Body)));
+            // the upstream's UTF-8 page is passed on in UTF-8, which the proxy declares
+            StringAssert.EndsWith("charset=utf-8", forum.Headers["Content-Type"]);
+            StringAssert.StartsWith("<html><body><p>forum index, café</p><img src=\"http://forums.partner.example/logo.png\"><a href=\"/forum/index.php?x=1\">", forum.Body);
             Assert.AreEqual(HttpStatusCode.NotFound, Get("/forum/missing.php").ResponseCode);
         }
 

@@ -1442,6 +1442,7 @@ namespace BCMCallLogger
 					{
 						// use this: CallParserNorstarStandard
 						CallParserNorstarStandard cp = CallParserNorstarStandard.Instance();
+						cp.DateFormat = radDateFormatUK.Checked ? CultureInfo.GetCultureInfo("en-GB") : radDateFormatUS.Checked ? CultureInfo.GetCultureInfo("en-US") : null;
 						cp.ActiveConnection = activeConnection;
 
 						if (File.Exists(selectedFile))
@@ -1474,7 +1475,7 @@ namespace BCMCallLogger
 
 					progProcessing.Value = 100;
 
-					if (count > 1)
+					if (count > 0)
 					{
 						System.Windows.Forms.MessageBox.Show("Processed file: " + selectedFile + " - " + count.ToString() + " lines of call data analysed.");
 					}

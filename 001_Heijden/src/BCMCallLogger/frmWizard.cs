@@ -311,7 +311,7 @@ namespace BCMCallLogger
         protected string mDatabase = "";
         protected string mLogPath = "";
         /// <summary>
-        /// Stays "access" unless the Advanced dialog supplies another type.
+        /// "access" for a chosen or created database file, else the type the Advanced dialog supplied.
         /// </summary>
         protected string mDatabaseType = "access";
 
@@ -458,6 +458,7 @@ namespace BCMCallLogger
             if (ofdDB.FileName != ""){
                 if (File.Exists(ofdDB.FileName)){
                    mDatabase = ofdDB.FileName;
+                   mDatabaseType = "access";
                    txtCurrentlySelectedDatabase.Text = ofdDB.FileName;
                 }
             }
@@ -502,6 +503,7 @@ namespace BCMCallLogger
                         // previous selection is kept.
                         File.Copy(masterLocation, saveDatabase.FileName, true);
                         mDatabase = saveDatabase.FileName;
+                        mDatabaseType = "access";
                         txtCurrentlySelectedDatabase.Text = saveDatabase.FileName;
                     } catch (System.Exception){
                     }

@@ -60,6 +60,7 @@ namespace PelroBex.Util.Http {
             context.Response.StatusCode = (int)response.ResponseCode;
             context.Response.ContentType = "text/html";
             context.Response.ContentEncoding = response.Encoding;
+            context.Response.Charset = response.Encoding.WebName;
             foreach (string key in headers.Keys)
                 context.Response.AppendHeader(key, headers[key]);
             StreamHelper.StreamCopy(bodyStream, context.Response.OutputStream);
