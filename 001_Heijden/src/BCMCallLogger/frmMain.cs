@@ -1413,24 +1413,24 @@ namespace BCMCallLogger
 					progProcessing.Value = 0;
 					int count = 0;
 
+					// the Date Format choice; Auto (null) detects the format from the file itself
+					CultureInfo dateFormat = null;
+					if (radDateFormatUK.Checked)
+					{
+						dateFormat = CultureInfo.GetCultureInfo("en-GB");
+					}
+					else if (radDateFormatUS.Checked)
+					{
+						dateFormat = CultureInfo.GetCultureInfo("en-US");
+					}
+
 					// determine format of single log file
 					if (radAutoFormat.Checked)
 					{
 
 						// setup parser to process the log file
 						CallParser cp = CallParser.Instance();
-						if (radDateFormatUK.Checked)
-						{
-							cp.DateFormat = CultureInfo.GetCultureInfo("en-GB");
-						}
-						else if (radDateFormatUS.Checked)
-						{
-							cp.DateFormat = CultureInfo.GetCultureInfo("en-US");
-						}
-						else
-						{
-							cp.DateFormat = null;
-						}
+						cp.DateFormat = dateFormat;
 						cp.ActiveConnection = activeConnection;
 
 						if (File.Exists(selectedFile))
@@ -1442,7 +1442,7 @@ namespace BCMCallLogger
 					{
 						// use this: CallParserNorstarStandard
 						CallParserNorstarStandard cp = CallParserNorstarStandard.Instance();
-						cp.DateFormat = radDateFormatUK.Checked ? CultureInfo.GetCultureInfo("en-GB") : radDateFormatUS.Checked ? CultureInfo.GetCultureInfo("en-US") : null;
+						cp.DateFormat = dateFormat;
 						cp.ActiveConnection = activeConnection;
 
 						if (File.Exists(selectedFile))
