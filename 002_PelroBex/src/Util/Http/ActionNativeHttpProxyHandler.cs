@@ -59,7 +59,6 @@ namespace PelroBex.Util.Http {
             // and only the body goes into its stream.
             context.Response.StatusCode = (int)response.ResponseCode;
             context.Response.ContentType = "text/html";
-            context.Response.ContentEncoding = response.Encoding;
             context.Response.Charset = response.Encoding.WebName;
             foreach (string key in headers.Keys)
                 context.Response.AppendHeader(key, headers[key]);
