@@ -350,7 +350,10 @@ namespace Tests
                 ((RadioButton)Support.Field(main, "radPeriodBetween")).Checked = true;
                 ((DateTimePicker)Support.Field(main, "dtpFrom")).Value = new DateTime(2014, 1, 1);
                 ((DateTimePicker)Support.Field(main, "dtpTo")).Value = new DateTime(2014, 2, 1);
-                Assert.AreEqual(0, Rows(Opened<frmReport>(main, "cmdReport_Click")).Rows.Count);
+                frmReport none = Opened<frmReport>(main, "cmdReport_Click");
+                Assert.AreEqual(0, Rows(none).Rows.Count);
+                // a lookup on an empty list opens nothing
+                Assert.AreSame(none, Opened<frmReport>(none, "lookupCallerToolStripMenuItem_Click"));
 
                 Assert.AreEqual(2, Rows(LookUp(all, "Incoming No.", "5551234", "lookupCallerToolStripMenuItem_Click")).Rows.Count);
                 Assert.AreEqual(1, Rows(LookUp(all, "No. Called", "5559876", "lookupCalledNumberToolStripMenuItem_Click")).Rows.Count);
@@ -387,6 +390,30 @@ namespace Tests
                 StringAssert.Contains(new[] { "", "", "Overview.rpt", "ExtensionOverview.rpt", "LineOverview.rpt" }[reportNo], text);
             }
             main.Close();
+        }
+
+        [Test]
+        public void B11_DisplayReportWithADatabaseSetAfterStartCountsTodaysCallsInTheLast30Days()
+        {
+            Settings settings = Support.Fresh();
+            CallParser cp = CallParser.Instance();
+            cp.ActiveConnection = Support.Connection();
+            cp.DateFormat = null;
+            cp.ParseFile(Support.WriteLog("StdRecord." + DateTime.Today.ToString("yyyyMMdd") + "000000", "---------- " + DateTime.Today.ToString("dd/MM/yy") + " ----------", "001 00:00:01 LINE = 001 STN = 221 IN  00:00:12 00:02:30 CLID 5551234"));
+            cp.ActiveConnection.Close();
+            string database = settings.DatabasePath;
+            settings.DatabasePath = "n/a";
+            frmMain main = MainForm(settings);
+            main.Show();
+            // the database is then set on the Settings tab
+            typeof(frmMain).GetField("mDatabase", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(main, database);
+            ((RadioButton)Support.Field(main, "radPeriodMonth")).Checked = true;
+            frmCrystalViewer viewer = Opened<frmCrystalViewer>(main, "cmdAdvanced_Click");
+            string text = ((Control)Support.Field(viewer, "crvMain")).Text;
+            viewer.Close();
+            main.Close();
+            StringAssert.Contains("Overview.rpt", text);
+            StringAssert.Contains("1 records", text);
         }
 
         [Test]

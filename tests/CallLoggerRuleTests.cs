@@ -28,6 +28,7 @@ namespace Tests
             Assert.AreEqual("EMPTYLOG", cp.AnalyseFile(Support.WriteLog("f", Support.StandardLog[0])));
             Assert.AreEqual("BLANKFILE", cp.AnalyseFile(Support.WriteLog("g")));
             Assert.AreEqual("NONE", cp.AnalyseFile(Support.WriteLog("h", "hello", "1234")));
+            Assert.AreEqual("NORSTARCLID", cp.AnalyseFile(Support.WriteLog("i", "001 10:30:15 CLID 5551234")));
         }
 
         [Test]
@@ -95,6 +96,8 @@ namespace Tests
             Support.Fresh();
             CallParserNorstarSL1 parser = CallParserNorstarSL1.Instance();
             parser.ActiveConnection = Support.Connection();
+            // a file that fails to parse leaves the connection free for the next
+            Assert.Throws<FormatException>(() => parser.ParseFile(Support.WriteLog("Record.20140331000001", Support.Sl1("N", "DN221", "T001", "3/31", "16:38", "0x:02:30", "5559876"))));
             parser.ParseFile(Support.WriteLog("Record.20140331000000",
                 Support.Sl1("N", "DN221", "T001", "3/31", "16:38", "00:02:30", "5559876"),
                 Support.Sl1("N", "T002", "DN222", "3/31", "17:00", "00:01:00", ""),

@@ -167,6 +167,11 @@ namespace BCMCallLogger
                                     lineFound = true;
                                 }
                                 else
+                                    if (line.IndexOf("CLID ") > -1) //CLID only, without LINE
+                                    {
+                                        clidFound = true;
+                                    }
+                                    else
                                     if(line.Length >1)
                                     {
                                         //Check for SL-1 log format, if its a match skip remaining tests...

@@ -158,7 +158,10 @@ namespace BCMCallLogger
 
                 // Calls still waiting for an ending event are left in hashCalls and are not
                 // written by this import.
-                parseChunks(mCmd, inChunks);
+                // A parse or insert that throws rolls the transaction back, so the connection
+                // can take the next file.
+                try { parseChunks(mCmd, inChunks); }
+                catch { mTransaction.Rollback(); mTransaction.Dispose(); mCmd.Dispose(); throw; }
 
                 mTransaction.Commit();
 

@@ -120,8 +120,8 @@ namespace BCMCallLogger
           if(mfileLines.Count > -1)
           {
 
-              // The call inserts share one transaction. If any parse or insert throws, nothing is
-              // committed and no files row is written.
+              // The call inserts share one transaction. If any parse or insert throws, it is rolled
+              // back, nothing is committed and no files row is written.
               System.Data.IDbTransaction tx = ActiveConnection.BeginTransaction();
               System.Data.IDbCommand cmd = ActiveConnection.CreateCommand();
               cmd.Transaction = tx;
@@ -183,7 +183,8 @@ namespace BCMCallLogger
               string[] arrayLines = new String[mfileLines.Count];
               mfileLines.CopyTo(arrayLines, 0);
 
-              parseChunks(cmd, arrayLines);
+              try { parseChunks(cmd, arrayLines); }
+              catch { tx.Rollback(); tx.Dispose(); cmd.Dispose(); throw; }
 
               // The calls are committed before the files row is inserted. If that insert fails,
               // the calls stay stored with no record of the file.

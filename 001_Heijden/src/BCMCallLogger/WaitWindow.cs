@@ -46,8 +46,8 @@ namespace BCMCallLogger
 			InitializeComponent();
 			this.Visible = false;
 			lblWaitText1.Text = sText1.Trim();
-			lblWaitText3.Text = sText2.Trim();
-			lblWaitText2.Text = sText3.Trim();
+			lblWaitText2.Text = sText2.Trim();
+			lblWaitText3.Text = sText3.Trim();
 		}
 
 	/// <summary>

@@ -1270,9 +1270,8 @@ namespace BCMCallLogger
 
 		private void cmdOpenDB_Click(object sender, EventArgs e)
 		{
-			ofdDatabase.ShowDialog();
-
-			if (ofdDatabase.FileName != "")
+			// a cancelled dialog chooses nothing
+			if (ofdDatabase.ShowDialog() == DialogResult.OK && ofdDatabase.FileName != "")
 			{
 				if (File.Exists(ofdDatabase.FileName))
 				{
@@ -1612,10 +1611,11 @@ namespace BCMCallLogger
 			txtLicensee.Text = appSettings.Licensee;
 			Util.CheckLicenseStatus(appSettings.Licensee, appSettings.LicenseCode);
 
+			// a report is chosen even when the database is only set later, on the Settings tab
+			cmbAdvancedReport.SelectedIndex = 0;
 			if (mDatabase != "n/a")
 			{
 				pnlWarning.Visible = false;
-				cmbAdvancedReport.SelectedIndex = 0;
 				this.parseCallData();
 			}
 
@@ -1809,8 +1809,9 @@ namespace BCMCallLogger
 			}
 			else if (radPeriodMonth.Checked)
 			{
+				// the last 30 days take in all of today
 				frmViewReport.StartDate = (DateTime.Now.AddDays(-30)).Date;
-				frmViewReport.EndDate = DateTime.Now.Date;
+				frmViewReport.EndDate = Util.EndOfToday();
 			}
 			else
 			{
@@ -1885,9 +1886,10 @@ namespace BCMCallLogger
 						appSettings.DatabaseType = mDatabaseType;
 						appSettings.Save();
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
-						// failed to copy DB, so do nothing
+						// failed to copy DB: say so and keep the database in use
+						MessageBox.Show("Unable to create the database: " + ex.Message);
 					}
 				}
 			}
@@ -1911,8 +1913,9 @@ namespace BCMCallLogger
 			}
 			else if (radPeriodMonth.Checked)
 			{
+				// the last 30 days take in all of today
 				StartDate = (DateTime.Now.AddDays(-30)).Date;
-				EndDate = DateTime.Now.Date;
+				EndDate = Util.EndOfToday();
 			}
 			else
 			{

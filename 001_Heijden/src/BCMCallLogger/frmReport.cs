@@ -409,8 +409,9 @@ namespace BCMCallLogger
 
         private void lookupCallerToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            // SelectedRows[0] depends on single, full-row selection. A DBNull cell becomes an
-            // empty string, and the check below then skips opening a form.
+            // SelectedRows[0] depends on single, full-row selection; an empty grid has none. A
+            // DBNull cell becomes an empty string, and the check below then skips opening a form.
+            if (gridReport.SelectedRows.Count == 0) return;
             string newFindNumber = gridReport.SelectedRows[0].Cells["Incoming No."].Value.ToString();
             if (newFindNumber != null && newFindNumber!="")
             {
@@ -438,6 +439,7 @@ namespace BCMCallLogger
 
         private void lookupCalledNumberToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (gridReport.SelectedRows.Count == 0) return;
             string newFindNumber = gridReport.SelectedRows[0].Cells["No. Called"].Value.ToString();
             if (newFindNumber != null && newFindNumber != "")
             {
@@ -451,6 +453,7 @@ namespace BCMCallLogger
 
         private void allCallsToThisStationToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (gridReport.SelectedRows.Count == 0) return;
             string newFindStn = gridReport.SelectedRows[0].Cells["Ext"].Value.ToString();
             if (newFindStn != null && newFindStn != "")
             {
@@ -521,10 +524,12 @@ namespace BCMCallLogger
             catch (IOException ex)
             {
                 Debug.WriteLine("Unable to write to file: " + ex.ToString());
+                MessageBox.Show("Unable to write to file: " + ex.Message, "BCM Call Logger");
             }
             catch (Exception ex)
             {
                 Debug.WriteLine("An error occured trying to export the grid: " + ex.ToString());
+                MessageBox.Show("An error occured trying to export the grid: " + ex.Message, "BCM Call Logger");
             }
             return false;
         }

@@ -452,10 +452,8 @@ namespace BCMCallLogger
 
         private void cmdSelectExisting_Click(object sender, System.EventArgs e)
         {
-            ofdDB.ShowDialog();
-            // The dialog result is ignored. FileName starts as "call_log.mdb", so File.Exists is
-            // what decides whether the choice is taken.
-            if (ofdDB.FileName != ""){
+            // A cancelled dialog chooses nothing, although FileName starts as "call_log.mdb".
+            if (ofdDB.ShowDialog() == DialogResult.OK && ofdDB.FileName != ""){
                 if (File.Exists(ofdDB.FileName)){
                    mDatabase = ofdDB.FileName;
                    mDatabaseType = "access";
@@ -500,12 +498,13 @@ namespace BCMCallLogger
                     try{
 
                         // Overwrites any existing file at the chosen path. If the copy fails, the
-                        // previous selection is kept.
+                        // user is told and the previous selection is kept.
                         File.Copy(masterLocation, saveDatabase.FileName, true);
                         mDatabase = saveDatabase.FileName;
                         mDatabaseType = "access";
                         txtCurrentlySelectedDatabase.Text = saveDatabase.FileName;
-                    } catch (System.Exception){
+                    } catch (System.Exception ex){
+                        MessageBox.Show("Unable to create the database: " + ex.Message);
                     }
                 }
             }

@@ -138,6 +138,8 @@ namespace BCMCallLogger.Forms
 					#region generate the select command
 
 					IDbConnection cn = ConnectionPool.Instance().getConnection( mDatabase, appSettings.DatabaseType );
+					// A database the pool could not open leaves the viewer empty.
+					if( cn == null ) break;
 					IDbCommand cmd = cn.CreateCommand();
 					// The always-true "id > -1" lets every later filter start with "and" whichever
 					// of them are present.
@@ -203,6 +205,7 @@ namespace BCMCallLogger.Forms
 					// All rows are copied into Call objects first, so the report binds to an array
 					// rather than to the open reader.
 					dr.Close();
+					cn.Close();
 
 					#endregion
 
@@ -233,6 +236,8 @@ namespace BCMCallLogger.Forms
 					#region generate the select command
 
 					IDbConnection cn = ConnectionPool.Instance().getConnection( mDatabase, appSettings.DatabaseType );
+					// A database the pool could not open leaves the viewer empty.
+					if( cn == null ) break;
 					IDbCommand cmd = cn.CreateCommand();
 					StringBuilder strSqlCmd = new StringBuilder("select id, CallDateTime, Line, Stn, Type, Result, CalledID, CallerID, Ring_Duration, Hold_Duration, Call_Duration from calls where id > -1 ");
 					
@@ -284,6 +289,7 @@ namespace BCMCallLogger.Forms
 					}
 
 					dr.Close();
+					cn.Close();
 
 					#endregion
 
@@ -311,6 +317,8 @@ namespace BCMCallLogger.Forms
 					#region generate the select command
 
 					IDbConnection cn = ConnectionPool.Instance().getConnection( mDatabase, appSettings.DatabaseType );
+					// A database the pool could not open leaves the viewer empty.
+					if( cn == null ) break;
 					IDbCommand cmd = cn.CreateCommand();
 					StringBuilder strSqlCmd = new StringBuilder("select id, CallDateTime, Line, Stn, Type, Result, CalledID, CallerID, Ring_Duration, Hold_Duration, Call_Duration from calls where id > -1 ");
 					
@@ -362,6 +370,7 @@ namespace BCMCallLogger.Forms
 					}
 
 					dr.Close();
+					cn.Close();
 
 					#endregion
 

@@ -52,6 +52,7 @@ namespace BCMCallLogger.Reports
 			Fields.Add("CallTimeSecs");
 
 			iRow = 0;
+			mTotalRingTime = mTotalHoldTime = mTotalCallTime = 0;
 		}
 
 		private void CallSummaryByStation_FetchData(object sender, DataDynamics.ActiveReports.ActiveReport.FetchEventArgs eArgs)
@@ -81,8 +82,7 @@ namespace BCMCallLogger.Reports
 				Fields["HoldTimeSecs"].Value = arr[iRow].HoldDurationInSecs;
 				Fields["CallTimeSecs"].Value = arr[iRow].CallDurationInSecs;
 
-				// These sums are never reset, so running the same instance again adds on to the
-				// earlier totals.
+				// These sums start again at DataInitialize, so each run totals its own rows.
 				mTotalRingTime += arr[iRow].RingDurationInSecs;
 				mTotalHoldTime += arr[iRow].HoldDurationInSecs;
 				mTotalCallTime += arr[iRow].CallDurationInSecs;
