@@ -57,6 +57,55 @@ namespace Tests.PelroBex
         }
 
         [Test]
+        public void TextIsBoundAndSortTermsKeepOrGroupsApart()
+        {
+            Item a = (Item)MariaDb.Add(new Item("O'Brien", 1));
+            Item c = (Item)MariaDb.Add(new Item("gamma", 3));
+            SearchTerm unbound = new SqlSearchTerm("Name", "O'Brien", MatchType.StrictEquality);
+            unbound.Bound = false;
+            Assert.AreEqual(new[] { a.Id }, Search(MariaDb, unbound));
+
+            // a sort term standing in the second OR group leaves the groups joined by OR
+            SearchTerm sort = new SqlSearchTerm("Quantity", true, 1);
+            sort.OrGroup = new[] { 1, -1 };
+            Assert.AreEqual(new[] { a.Id, c.Id }, Search(MariaDb, new SqlSearchTerm("Name", "O'Brien", MatchType.StrictEquality, new[] { 0, -1 }),
+                sort, new SqlSearchTerm("Quantity", 3, MatchType.StrictEquality, new[] { 1, -1 })));
+
+            // terms compare by their groups' contents, and a renamed criteria describes its new name
+            SearchTerm grouped = new SqlSearchTerm("Name", "x", MatchType.StrictEquality, new[] { 0, -1 });
+            Assert.IsTrue(grouped.Equals(new SqlSearchTerm("Name", "x", MatchType.StrictEquality, new[] { 0, -1 })));
+            Assert.AreEqual(-1, new SqlSearchTerm("Name", "x", MatchType.StrictEquality, new[] { 0 }).CompareTo(grouped));
+            SearchCriteria renamed = new SqlSearchCriteria(MariaDb, "ByName");
+            renamed.ToString();
+            renamed.Name = "AtLeast";
+            StringAssert.Contains("name \"AtLeast\"", renamed.ToString());
+        }
+
+        [Test]
+        public void CachesListACriteriaOnceAndKeepBelowALoweredCeiling()
+        {
+            SearchCriteria one = SearchCriteria.GetSearchCriteria(MariaDb, "AtLeast", 1);
+            RelationshipCache.Instance(MariaDb).Load(one, MariaDb.GetUncachedRelationship(one));
+            RelationshipCache.Instance(MariaDb).Load(one, MariaDb.GetUncachedRelationship(one));
+            Assert.AreEqual(1, RelationshipCache.Instance(MariaDb).Size);
+
+            RelationshipCountCache counts = RelationshipCountCache.Instance(MariaDb);
+            int ceiling = counts.Ceiling;
+            try
+            {
+                for (int i = 1; i <= 3; i++)
+                    MariaDb.GetRelationshipCount(SearchCriteria.GetSearchCriteria(MariaDb, "AtLeast", i));
+                counts.Ceiling = 1;
+                Assert.AreEqual(0L, MariaDb.GetRelationshipCount(SearchCriteria.GetSearchCriteria(MariaDb, "AtLeast", 4)));
+                Assert.AreEqual(1, counts.Size);
+            }
+            finally
+            {
+                counts.Ceiling = ceiling;
+            }
+        }
+
+        [Test]
         public void AConsoleApplicationConfiguredAsReadmeSaysServesItsFirstCall()
         {
             AppDomainSetup setup = new AppDomainSetup();

@@ -139,6 +139,30 @@ namespace Tests.PelroBex
             Assert.IsTrue(remote.GetQueryStatistics().Any(q => q.Query.StartsWith("SELECT id, modified, Name, Quantity FROM item")));
         }
 
+        [Test]
+        public void P3_RemoteCallsCarryTheInstancesCredentials()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                string remote = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+                Thread call = new Thread(() => { try { new RemoteTorneniaInstance("local", remote, "admin", "secret", 5000).UnloadAll(new string[0]); } catch (Exception) { } });
+                call.Start();
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    byte[] request = new byte[8192];
+                    string headers = Encoding.ASCII.GetString(request, 0, client.GetStream().Read(request, 0, request.Length));
+                    StringAssert.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")) + "\r\n", headers);
+                }
+                call.Join();
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         private static int ExceptionStackCount()
         {
             return global::PelroBex.Util.ExceptionStack.Instance().Count;
@@ -164,6 +188,8 @@ namespace Tests.PelroBex
 
             StringAssert.EndsWith("\r\n\r\nhello from the document root, café\n", Get(18452, "/hello.txt"));
             StringAssert.Contains("X-Test: yes", Get(18453, "/anything"));
+            StringAssert.StartsWith("HTTP/1.1 200", Raw(18453, "POST /upload HTTP/1.0\r\nContent-Length: 4\r\n\r\na\u0003\u0004b"));
+            StringAssert.StartsWith("HTTP/1.1 501", Raw(18451, "HEAD /hello.txt HTTP/1.0\r\n\r\n"));
             StringAssert.Contains("{exceptionSummary}", Raw(18454, "resource://GalnoMex/PelroBex.Resources.Email.ExceptionTemplate.html"));
             Assert.AreEqual("Not found.", Raw(18454, "resource://GalnoMex/No.Such.Resource"));
         }
@@ -206,6 +232,13 @@ namespace Tests.PelroBex
             Assert.AreEqual("from a resource", AppSettingsHelper.GetAppSettings("tornenia/redirectedResource", "colour"));
             Assert.AreEqual(300, AppSettingsHelper.GetAppSettingsAsInt("tornenia/daemons", "PelroBex.Util.Performance.CounterEventPersistanceDaemon,GalnoMex:Interval", 0));
             Assert.IsFalse(AppSettingsHelper.HasAppSettings("tornenia/daemons", "missing"));
+
+            // an appSettings file named with a folder is read beside the configuration file
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pelrobex-" + Guid.NewGuid(), "conf")).Parent.FullName;
+            File.WriteAllText(Path.Combine(dir, "app.config"), "<configuration><appSettings file=\"conf/extra.config\"><add key=\"a\" value=\"main\" /></appSettings></configuration>");
+            File.WriteAllText(Path.Combine(dir, "conf", "extra.config"), "<appSettings><add key=\"b\" value=\"extra\" /></appSettings>");
+            System.Collections.Specialized.NameValueCollection merged = (System.Collections.Specialized.NameValueCollection)ExplicitConfigurationSettings.GetConfig("appSettings", Path.Combine(dir, "app.config"));
+            Assert.AreEqual(new[] { "main", "extra" }, new[] { merged["a"], merged["b"] });
         }
     }
 }

@@ -48,8 +48,10 @@ namespace Tests.PelroBex
             Assert.AreEqual(10, Broker.Add(saw).Id);
             saw.Title = "big saw";
             Broker.Write(saw);
+            Broker.Add(new Note { Id = 11, Title = "E=mc2" });
             Broker.UnloadAll();
             Assert.AreEqual("big saw", Broker.Get(10).Title);
+            Assert.AreEqual("E=mc2", Broker.Get(11).Title);
         }
 
         private static IDbCommand Command(IDbConnection con, string text, params string[] parameters)
@@ -91,6 +93,9 @@ namespace Tests.PelroBex
             XmlQuery query = new XmlQuery(cmd.CommandText);
             ((XmlParameterCollection)cmd.Parameters).Bind(query);
             StringAssert.Contains("@id = 110 or", query.Prepared);
+
+            // a named value fills the placeholder after its own name, not after a word holding it
+            Assert.AreEqual(2L, Command(con, "/data/note[SubTitle = 'x' or Ab = ? or Title = ?]", "Ab", "'none'", "Title", "'nails'").ExecuteScalar());
         }
     }
 }

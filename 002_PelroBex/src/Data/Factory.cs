@@ -116,9 +116,9 @@ namespace PelroBex.Data {
                 PropertyInfo[] props = target.GetProperties();
 
                 foreach (PropertyInfo property in props) {
-                    // Properties whose type has no base type, such as interfaces, make BaseType
-                    // null here.
-                    bool isArray = property.PropertyType.BaseType.FullName == "System.Array";
+                    // Properties whose type has no base type, such as interfaces and object,
+                    // are not arrays.
+                    bool isArray = property.PropertyType.BaseType != null && property.PropertyType.BaseType.FullName == "System.Array";
 
                     // Never try and update the id or modified fields, never return
                     // arrays, nor ignored fields
@@ -568,6 +568,8 @@ namespace PelroBex.Data {
 
                 modified.Add(mScheme.GetDateTime(reader, "modified"));
             }
+            // The connection may be the caller's, reused after this.
+            reader.Close();
 
             long[] retIDs = new long[ids.Count];
             short[] retRelevance = new short[ids.Count];

@@ -209,9 +209,10 @@
           if( command.Connection.State != ConnectionState.Open )
             command.Connection.Open();
 
-          // This rewrite runs before either branch so that the identity query text is replaced
-          // whatever the scheme.
-          command.CommandText = command.CommandText.Replace( " SELECT @@identity id", "; SELECT LAST_INSERT_ID()" );
+          // A scheme that reads the new id by a separate statement gets the identity select
+          // rewritten; one that reads it from this batch (SQL Server) keeps its @@identity.
+          if( mScheme.RequireSeparateStatementForLastId )
+            command.CommandText = command.CommandText.Replace( " SELECT @@identity id", "; SELECT LAST_INSERT_ID()" );
           if( idToUse > 0 )
           {
             // BindProperties has bound the id in its property's place, as the DML lists it.

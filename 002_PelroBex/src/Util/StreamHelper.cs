@@ -16,7 +16,7 @@ namespace PelroBex.Util
                 recv = stream.Read(buffer, 0, buffer.Length);
                 socket.Send(buffer, 0, recv, SocketFlags.None);
             }
-            while (recv == buffer.Length);
+            while (recv > 0);
         }
 
         public static void WriteStringToStream(Stream stream, string message) { 

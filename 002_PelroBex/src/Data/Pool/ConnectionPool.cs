@@ -50,11 +50,11 @@ namespace PelroBex.Data.Pool {
 		}
 
 		public static ConnectionPool Instance(String service) {
-			if (!mInstances.ContainsKey(service))
-				lock (mStaticPoolLock)
-					if (!mInstances.ContainsKey(service))
-						mInstances[service] = new ConnectionPool(service);
-			return mInstances[service];
+			lock (mStaticPoolLock) {
+				if (!mInstances.ContainsKey(service))
+					mInstances[service] = new ConnectionPool(service);
+				return mInstances[service];
+			}
 		}
 
 		public String Name {

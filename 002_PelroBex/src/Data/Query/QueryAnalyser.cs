@@ -43,12 +43,13 @@ namespace PelroBex.Data.Query {
 		}
 
 		/// <summary>
-		/// The values are copied without taking mLock, so a concurrent ReportQuery can make this
-		/// throw.
+		/// The values are copied under mLock, as ReportQuery and Flush change them.
 		/// </summary>
 		public QueryStat [ ] GetStats() {
-			List<QueryStat> l=new List<QueryStat>(mStats.Values);
-			return l.ToArray();
+			lock(mLock) {
+				List<QueryStat> l=new List<QueryStat>(mStats.Values);
+				return l.ToArray();
+			}
 		}
 
 		public void Flush() {

@@ -56,7 +56,7 @@ namespace PelroBex.Data.Scheme
 			else if( fieldValue == DateTime.MaxValue )
 				AddParameter( command, parameterName, SqlDateTime.MaxValue );
 			else
-				AddParameter( command, parameterName, fieldValue );
+				AddParameter( command, parameterName, (object)fieldValue );
 		}
 
 		public override string CreateNumericBindings( string dml )
@@ -130,8 +130,9 @@ namespace PelroBex.Data.Scheme
 				if( numEntriesLeft < in_cnt )
                     in_cnt = numEntriesLeft;
 
+				// Bind numbers the ids across all chunks, so each chunk goes on from the last.
 				for( int j = 0; j < in_cnt; j++ )
-                    buff.Append( "@" + j + ", " );
+                    buff.Append( "@" + ( size - numEntriesLeft + j ) + ", " );
 
 				numEntriesLeft -= in_cnt;
 
@@ -190,38 +191,47 @@ namespace PelroBex.Data.Scheme
 			if ( connection.State != ConnectionState.Open )
 				connection.Open();
 
-			IDbCommand command = connection.CreateCommand();
-			try
+			// The read and the increment are one transaction; an unknown sequence rolls it back.
+			using( IDbTransaction transaction = connection.BeginTransaction() )
 			{
-				command.CommandText = "SELECT sequence FROM sequence WHERE id = @table";
-				( (SqlCommand)command ).Parameters.AddWithValue( "table", sequence );
+				IDbCommand command = connection.CreateCommand();
+				try
+				{
+					command.Transaction = transaction;
+					// The row stays locked until the increment commits, so no other caller reads it.
+					command.CommandText = "SELECT sequence FROM sequence WITH (UPDLOCK) WHERE id = @table";
+					( (SqlCommand)command ).Parameters.AddWithValue( "table", sequence );
 
-				IDataReader reader = command.ExecuteReader();
+					IDataReader reader = command.ExecuteReader();
 
-				if( ! reader.Read() )
-					throw new AutonumberUnavailableException( "Failed to find sequence value \"" + sequence + "\"." );
+					if( ! reader.Read() )
+						throw new AutonumberUnavailableException( "Failed to find sequence value \"" + sequence + "\"." );
 
-				next = reader.GetInt32( 0 );
+					next = reader.GetInt32( 0 );
 
-				reader.Close();
-			}
-			finally
-			{
-				if( command != null )
-					command.Dispose();
-			}
+					reader.Close();
+				}
+				finally
+				{
+					if( command != null )
+						command.Dispose();
+				}
 
-			command = connection.CreateCommand();
-			try
-			{
-				command.CommandText = "UPDATE sequence SET sequence = sequence + 1 WHERE id = @table";
-				( (SqlCommand)command ).Parameters.AddWithValue( "table", sequence );				
-				command.ExecuteNonQuery();
-			}
-			finally
-			{
-				if( command != null )
-					command.Dispose();
+				command = connection.CreateCommand();
+				try
+				{
+					command.Transaction = transaction;
+					command.CommandText = "UPDATE sequence SET sequence = sequence + 1 WHERE id = @table";
+					( (SqlCommand)command ).Parameters.AddWithValue( "table", sequence );				
+					command.ExecuteNonQuery();
+				}
+				finally
+				{
+					if( command != null )
+						command.Dispose();
+				}
+
+				transaction.Commit();
 			}
 
 			return next;

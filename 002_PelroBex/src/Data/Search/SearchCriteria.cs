@@ -304,8 +304,9 @@ namespace PelroBex.Data.Search {
 		{
             // Serialise the dependancies and other arrays.
 			if (mCachedSerialisation == null) {
-				// The description is built once and reused until Add or Clear resets it. Setting
-				// Name, DependencyDescriptors or the public fields directly leaves it as built.
+				// The description is built once and reused until Add, Clear, Name or
+				// DependencyDescriptors resets it. Setting the public fields directly leaves it as
+				// built.
 				StringBuilder builder = new StringBuilder();
 				builder.Append("SearchCriteria with term value delimiter \"");
 				builder.Append(this.GetTermsAsDelimiter());
@@ -378,7 +379,7 @@ namespace PelroBex.Data.Search {
 		/// </summary>
 		public string Name {
 			get { return mName; }
-			set { mName = value; }
+			set { mName = value; mCachedSerialisation = null; }
 		}
 
 		/// <summary>
@@ -443,7 +444,7 @@ namespace PelroBex.Data.Search {
 		/// </summary>
 		public string[] DependencyDescriptors {
 			get {return this.mDependencies;}
-			set {mDependencies = value;}
+			set {mDependencies = value; mCachedSerialisation = null;}
 		}
 
 		#endregion

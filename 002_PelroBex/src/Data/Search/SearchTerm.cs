@@ -68,7 +68,8 @@ namespace PelroBex.Data.Search
 
 		/// <summary>
 		/// If true then the value of this search term should be given its own bind variable, otherwise it should
-		/// be inlined as SQL within the query. Defaults to true.
+		/// be inlined as SQL within the query. Defaults to true. A text value is always bound, so only numbers
+		/// and flags are inlined.
 		/// </summary>
 		protected bool mBound = true;
 
@@ -331,7 +332,7 @@ namespace PelroBex.Data.Search
 		{
 			get
 			{
-				return mBound;
+				return mBound || mNormalisedValue is string;
 			}
 			set
 			{
@@ -372,7 +373,7 @@ namespace PelroBex.Data.Search
 
 			if ( mOrGroup.Length > bOG.Length )
 				return 1;
-			else return 1;
+			else return mOrGroup.Length < bOG.Length ? -1 : 0;
 		}
 
 		public override bool Equals( System.Object obj )
@@ -382,7 +383,7 @@ namespace PelroBex.Data.Search
 				&& StringHelper.NoNull( ( (SearchTerm)obj ).Identifier ).Equals(
 					StringHelper.NoNull( Identifier ) ) 
 				&& ( (SearchTerm)obj ).Weight == Weight
-				&& ( (SearchTerm)obj ).OrGroup == OrGroup );
+				&& System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals( ( (SearchTerm)obj ).OrGroup, OrGroup ) );
 		}
 
 		/// <summary>

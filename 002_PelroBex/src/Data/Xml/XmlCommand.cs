@@ -42,8 +42,9 @@ namespace PelroBex.Data.Xml
 
         public XmlNode CreateNode(XmlNode parent, String path)
         {
-            // Heural: Find if there's an '=', if not we have nothing to do here
-            int equalsPos = path.LastIndexOf('=');
+            // Heural: Find if there's an '=', if not we have nothing to do here. The first one
+            // ends the name, so a value may hold '=' too.
+            int equalsPos = path.IndexOf('=');
             int slashPos = equalsPos != -1 ? path.IndexOf('/', 0, equalsPos) : -1;
             int atPos = equalsPos != -1 ? path.IndexOf('@', 0, equalsPos) : -1;
 
@@ -273,7 +274,9 @@ namespace PelroBex.Data.Xml
             if (lastIn > -1)
             {
                 lastIn += 3; // length of "in "
-                query = query.Substring(lastIn, (query.LastIndexOf("]") + 1) - lastIn).Trim();
+                // The path runs to its last predicate, or to the end when none follows.
+                int end = query.LastIndexOf("]") + 1;
+                query = query.Substring(lastIn, (end > lastIn ? end : query.Length) - lastIn).Trim();
             }
             XmlNodeList nodes = mConnection.GetSource().SelectNodes(query);
             return nodes;

@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Text.RegularExpressions;
 
 namespace PelroBex.Data.Xml {
         /// <summary>
@@ -45,7 +46,8 @@ namespace PelroBex.Data.Xml {
                         List<string> names = new List<string>(mPreparedParams.Keys);
                         names.Sort((a, b) => b.Length.CompareTo(a.Length));
                         foreach (string name in names) {
-                                int position = raw.IndexOf(name);
+                                // The name is found as a whole word, not inside a longer one.
+                                int position = Regex.Match(raw, "(?<![\\w@])" + Regex.Escape(name) + "(?!\\w)").Index;
                                 // A name starting with "?" is replaced everywhere by its value.
                                 // Any other name fills the first "?" at or after the name's
                                 // position in the raw text, for example "id = ?" becomes "id = 7".

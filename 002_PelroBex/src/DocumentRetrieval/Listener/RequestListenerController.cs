@@ -15,14 +15,14 @@ namespace PelroBex.DocumentRetrieval.Listener {
 
                 /// <summary>
                 /// The instance is a public mutable static field. The list and failure map are used
-                /// from listener threads without a lock.
+                /// from listener threads, under a lock on the list.
                 /// </summary>
                 public static RequestListenerController mInstance = new RequestListenerController();
 
                 private RequestListenerController () { }
                 public static RequestListenerController Instance() { return mInstance; }
 
-                public RequestListener[] ActiveListeners { get { return mRequestListeners.ToArray(); } }
+                public RequestListener[] ActiveListeners { get { lock (mRequestListeners) return mRequestListeners.ToArray(); } }
 
                 public void Start (RequestListener listener) {
 			if (IsRunning(listener))
@@ -50,14 +50,14 @@ namespace PelroBex.DocumentRetrieval.Listener {
 
 			// A background thread, so a process that used the framework can still exit.
 			runner.IsBackground = true;
+			// The listener is added before its thread starts, so a fast failure's Stop finds it.
+			lock (mRequestListeners) mRequestListeners.Add(listener);
 			runner.Start();
-			// The listener is added after its thread starts, so a fast failure can call Stop
-			// before this line and leave the listener listed as active.
-			mRequestListeners.Add(listener);
                 }
 
                 /// Can't implement with the listener execution in another thread.
                 public bool IsRunning (RequestListener listener) {
+                        lock (mRequestListeners)
                         if (mRequestListeners.Contains(listener))
                                 return true;
                         else if (!mRequestListenerFailures.ContainsKey(listener))
@@ -75,8 +75,10 @@ namespace PelroBex.DocumentRetrieval.Listener {
                 }
                 private void Stop (RequestListener listener, Exception e) {
 			// Add throws if this listener already has a recorded failure.
-			mRequestListenerFailures.Add(listener, e);
-			mRequestListeners.Remove(listener);
+			lock (mRequestListeners) {
+				mRequestListenerFailures.Add(listener, e);
+				mRequestListeners.Remove(listener);
+			}
 
                         listener.Stop();
                 }

@@ -24,9 +24,10 @@ namespace PelroBex.Util.Cache
 
 		public static void ReloadAll()
 		{
-			// This walks the shared dictionary without the lock that Instance uses.
-			foreach (CachingPolicy cntl in mPolicies.Values)
-				cntl.Reload();
+			// This walks the shared dictionary under the lock that Instance uses.
+			lock (typeof(CachingPolicy))
+				foreach (CachingPolicy cntl in mPolicies.Values)
+					cntl.Reload();
 		}
 		#endregion
 

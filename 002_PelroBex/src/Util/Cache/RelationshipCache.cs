@@ -147,11 +147,10 @@ namespace PelroBex.Util.Cache {
 
 				Trace.WriteLine("Loading " + criteria + " to " + mBroker + " relationship cache.", "PelroBex.Util.Cache.RelationshipCache");
 
-				// Load this into the cache
-				mCacheKeys.Add(criteria);
+				// Load this into the cache; a key already listed is not listed twice
+				if (!mCacheKeys.Contains(criteria)) mCacheKeys.Add(criteria);
 				mCache[criteria] = relationship;
 				// Ttl is in milliseconds and ticks are 100 ns, so Ttl 5000 adds 50,000,000 ticks.
-				// Re-loading an existing key appends a duplicate to mCacheKeys.
 				mCacheTtl[criteria] = DateTime.Now.Ticks + (Ttl * 10000L);
 			}
                 }

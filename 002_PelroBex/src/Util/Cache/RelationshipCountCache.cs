@@ -190,8 +190,8 @@ namespace PelroBex.Util.Cache
             lock ( mCache )
             {
 
-                // Are we full?
-                if ( Size >= Ceiling &&
+                // Are we full? Unload until we're beneath the ceiling
+                while ( Size >= Ceiling &&
                      Size > 0 )
                 {
 
@@ -209,9 +209,8 @@ namespace PelroBex.Util.Cache
                     // Debug
                     Trace.WriteLine( "Loading " + criteria + " to " + mBroker + " relationship count cache.", "PelroBex.Util.Cache.RelationshipCountCache" );
 
-                    // A criteria already present is appended to the key list again, so it is
-                    // counted twice in Size.
-                    mCacheKeys.Add( criteria );
+                    // A criteria already present is not listed twice.
+                    if ( !mCacheKeys.Contains( criteria ) ) mCacheKeys.Add( criteria );
                     mCache[criteria] = count;
                     // Ttl is in milliseconds and a tick is 100 ns, so the factor is 10000. For
                     // example, a Ttl of 5000 gives an expiry 50,000,000 ticks from now. The Ttl *
@@ -266,7 +265,7 @@ namespace PelroBex.Util.Cache
         {
             get
             {
-                // Size counts the key list, not the dictionary, so it grows with every Add.
+                // Size counts the key list, which holds each loaded criteria once.
                 return mCacheKeys.Count;
             }
         }
@@ -282,8 +281,7 @@ namespace PelroBex.Util.Cache
             }
             set
             {
-                // A ceiling of at least 1 guarantees that Load can always make room after one
-                // eviction.
+                // A ceiling of at least 1 guarantees that Load can always make room by evicting.
                 if ( value < 1 )
                     throw new ArgumentOutOfRangeException( "Can't lower cache ceiling below 1." );
 

@@ -28,9 +28,9 @@ namespace PelroBex.Util.Drawing
 			if(widthDiff <= 0 && heightDiff <= 0) return new Size(width, height);
 
 			double scaleBy;
-			// The side exceeding its limit by more pixels sets the scale: 1000x500 into 400x400
-			// gives overshoots of 600 and 100, scale 0.4, result 400x200.
-			if(widthDiff > heightDiff) scaleBy = (double)maxWidth/(double)width;
+			// The side exceeding its limit by the larger ratio sets the scale: 1000x500 into
+			// 400x400 gives 0.4 and 0.8, scale 0.4, result 400x200.
+			if((double)maxWidth/(double)width < (double)maxHeight/(double)height) scaleBy = (double)maxWidth/(double)width;
 			else scaleBy = (double)maxHeight/(double)height;
 
 			// Casting truncates toward zero.

@@ -92,6 +92,15 @@ namespace PelroBex.Util.Http
 
         public static string UseWebService(string uri, string xmlNamespace, string methodName, Dictionary<string, string> arguments, int timeout)
         {
+            return UseWebService(uri, xmlNamespace, methodName, arguments, timeout, null, null);
+        }
+
+        /// <summary>
+        /// With a username, the call carries it and the password as basic authorization.
+        /// </summary>
+        public static string UseWebService(string uri, string xmlNamespace, string methodName, Dictionary<string, string> arguments, int timeout,
+            string username, string password)
+        {
             StringBuilder method = new StringBuilder();
             int i = 0;
             foreach(string key in arguments.Keys)
@@ -108,7 +117,7 @@ namespace PelroBex.Util.Http
             }
             if (arguments.Count > 0)
                 method.Remove(method.Length - 1, 1);
-            return UseWebService(uri, xmlNamespace, methodName, method.ToString(), timeout);
+            return UseWebService(uri, xmlNamespace, methodName, method.ToString(), timeout, username, password);
         }
 
         public static string UseWebService(string uri, string xmlNamespace, string methodName, string message)
@@ -118,13 +127,19 @@ namespace PelroBex.Util.Http
 
         public static string UseWebService(string uri, string xmlNamespace, string methodName, string message, int timeout)
         {
+            return UseWebService(uri, xmlNamespace, methodName, message, timeout, null, null);
+        }
+
+        public static string UseWebService(string uri, string xmlNamespace, string methodName, string message, int timeout,
+            string username, string password)
+        {
             if (xmlNamespace.EndsWith("/"))
                 throw new ApplicationException("xmlNamespace should not end with a trailing slash, got: " + xmlNamespace);
 
             string prepared = OPEN_SOAP_BODY + "\t\t<" + methodName + " xmlns=\"" + xmlNamespace + "\">\n\t\t\t" + message
                 + "\n\t\t</" + methodName + ">\n" + CLOSE_SOAP_BODY;
 
-            RobustHttpResponse httpResponse = RobustHttpRequest(new Uri(uri), HTTP_METHOD_POST, @"text/xml", prepared, null, null, null, timeout, new HttpUploadFile[0],
+            RobustHttpResponse httpResponse = RobustHttpRequest(new Uri(uri), HTTP_METHOD_POST, @"text/xml", prepared, null, username, password, timeout, new HttpUploadFile[0],
                 new string[] { @"SOAPAction: """ + xmlNamespace + "/" + methodName + @"""" });
 
             XmlNode node = XmlHelper.ToXmlNode(httpResponse.Body);
@@ -173,7 +188,10 @@ namespace PelroBex.Util.Http
 
             if ((request.Method.Length != 3 || request.Method[0] != 'G' || request.Method[1] != 'E' || request.Method[2] != 'T') &&
                 (request.Method.Length != 4 || request.Method[0] != 'P' || request.Method[1] != 'O' || request.Method[2] != 'S' || request.Method[3] != 'T'))
-                s.Write(RESPONSE_CANT_SERVICE);
+            {
+                s.Write(RESPONSE_CANT_SERVICE + "\r\n");
+                s.Flush();
+            }
             else
             {
                 s.Write("HTTP/1.1 " + (int)httpStatusCode + " " + HttpWorkerRequest.GetStatusDescription((int)httpStatusCode) + "\r\n");
@@ -273,10 +291,14 @@ namespace PelroBex.Util.Http
                 }
                 for (int i = 0; i < readSoFar; i++)
                 {
-                    if (incomingData[i] == (byte)3 || incomingData[i] == (byte)4) //end of text or end of transmission, that is, the client has given up on us
+                    if (searchState == -1 && (incomingData[i] == (byte)3 || incomingData[i] == (byte)4)) //end of text or end of transmission before the header ended, that is, the client has given up on us; a body may hold these bytes
                     {
-                        readSoFar = 0;
-                        break;
+                        searchState = StringHelper.ArrayIndexInArray<byte>(allData, END_OF_HEADER);
+                        if (searchState == -1)
+                        {
+                            readSoFar = 0;
+                            break;
+                        }
                     }
                     allData.Add(incomingData[i]);
                 }
@@ -573,16 +595,25 @@ namespace PelroBex.Util.Http
         public static HttpCookie CreateCookieFromHeaderValue(string cookieHeader)
         {
             string[] cookieParts = cookieHeader.Split(';');
-            HttpCookie cookie = new HttpCookie(cookieParts[0].Split('=')[0], cookieParts[0].Split('=')[1]);
+            // The value runs to the end of its part, so it may itself hold "=".
+            HttpCookie cookie = new HttpCookie(cookieParts[0].Split('=')[0], cookieParts[0].Split(new char[] { '=' }, 2)[1]);
             for (int i = 1; i < cookieParts.Length; i++)
             {
-                string[] keyVal = cookieParts[i].Split('=');
-                if (keyVal[0] == " path")
+                // Attribute names are case-insensitive.
+                string[] keyVal = cookieParts[i].Split(new char[] { '=' }, 2);
+                string key = keyVal[0].Trim().ToLowerInvariant();
+                if (key == "path")
                     cookie.Path = keyVal[1];
-                else if (keyVal[0] == " domain")
+                else if (key == "domain")
                     cookie.Domain = keyVal[1];
-                else if (keyVal[0] == " expires")
+                else if (key == "expires")
                     cookie.Expires = DateTime.Parse(keyVal[1]);
+                else if (key == "max-age")
+                    cookie.Expires = DateTime.Now.AddSeconds(int.Parse(keyVal[1]));
+                else if (key == "secure")
+                    cookie.Secure = true;
+                else if (key == "httponly")
+                    cookie.HttpOnly = true;
                 else
                     throw new ApplicationException("Cannot store pair \"" + cookieParts[i] + "\" in new cookie -- don't know what to do with it");
             }

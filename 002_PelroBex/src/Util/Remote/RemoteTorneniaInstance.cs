@@ -107,11 +107,12 @@ namespace PelroBex.Util.Remote {
 
 		/* invoke service method */
 
-		protected static string InvokeRemoteTorneniaMethod(string connectionString, string methodName, Dictionary<string, string> arguments, int timeout) {
+		protected string InvokeRemoteTorneniaMethod(string connectionString, string methodName, Dictionary<string, string> arguments, int timeout) {
 			// The endpoint is the connection string plus "/service". The outer service element is
-			// stripped textually, so the payload can be deserialised as its own root.
+			// stripped textually, so the payload can be deserialised as its own root. The call
+			// carries the instance's credentials.
 			return HttpHelper.UseWebService(connectionString + TORNENIA_WS_ENTRYPOINT,
-				TORNENIA_XML_NAMESPACE, methodName, arguments, timeout).Replace("<service>", "").Replace("</service>", "");
+				TORNENIA_XML_NAMESPACE, methodName, arguments, timeout, mUsername, mPassword).Replace("<service>", "").Replace("</service>", "");
 		}
 
 		public QueryStat[] GetQueryStatistics() {

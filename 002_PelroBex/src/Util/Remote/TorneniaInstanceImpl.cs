@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using PelroBex.Data;
 using PelroBex.Data.Query;
@@ -85,10 +86,9 @@ namespace PelroBex.Util.Remote
 		{
 			RelationshipCachingBroker item = null;
 			// Brokers are matched by the key "type name:broker name", e.g.
-			// "Some.Namespace.Broker:orders". The loop variable is typed
-			// RelationshipCachingBroker, so each cached instance is cast as it is enumerated and a
-			// plain CachingBroker in the list throws InvalidCastException.
-			foreach(RelationshipCachingBroker cachingBroker in Cache.Cache.Instances())
+			// "Some.Namespace.Broker:orders". Only relationship caching brokers are looked at, so a
+			// plain CachingBroker in the list is passed over.
+			foreach(RelationshipCachingBroker cachingBroker in Cache.Cache.Instances().OfType<RelationshipCachingBroker>())
 			{
 				if (cachingBroker.GetType() + ":" + cachingBroker.Name == broker)
 				{
@@ -145,8 +145,8 @@ namespace PelroBex.Util.Remote
 		public void UnloadRelationship(string broker, SearchCriteria criteria)
 		{
 			RelationshipCachingBroker item = null;
-			// Same "type:name" matching and the same cast of every cached instance as in Unload.
-			foreach(RelationshipCachingBroker cachingBroker in Cache.Cache.Instances())
+			// Same "type:name" matching over the relationship caching brokers as in Unload.
+			foreach(RelationshipCachingBroker cachingBroker in Cache.Cache.Instances().OfType<RelationshipCachingBroker>())
 			{
 				if (cachingBroker.GetType() + ":" + cachingBroker.Name == broker)
 				{
@@ -169,7 +169,7 @@ namespace PelroBex.Util.Remote
 			foreach(string broker in brokers)
 			{
 				item = null;
-				foreach(RelationshipCachingBroker cachingBroker in Cache.Cache.Instances())
+				foreach(RelationshipCachingBroker cachingBroker in Cache.Cache.Instances().OfType<RelationshipCachingBroker>())
 				{
 					if (cachingBroker.GetType() + ":" + cachingBroker.Name == broker)
 					{

@@ -632,6 +632,8 @@ namespace PelroBex.Util.Settings
                         xtr.Close();
                     }
                 }
+                if ( !successful )
+                    throw new ConfigurationErrorsException( "Failed to read configuration document \"" + file + "\"." );
 
                 // Add file system watch
                 FileSystemWatcher watcher = new FileSystemWatcher( Path.GetDirectoryName( file ) );
@@ -699,7 +701,8 @@ namespace PelroBex.Util.Settings
             lock ( mResources )
             {
 
-                // Find relative entry
+                // Find relative entry; a second event for one save, or one after Flush, finds none
+                if ( !mWatchers.ContainsKey( (FileSystemWatcher)sender ) ) return;
                 String key = mWatchers[(FileSystemWatcher)sender];
 
                 // Clear it
@@ -728,7 +731,8 @@ namespace PelroBex.Util.Settings
             lock ( mResources )
             {
 
-                // Find relative entry
+                // Find relative entry; a second event for one save, or one after Flush, finds none
+                if ( !mWatchers.ContainsKey( (FileSystemWatcher)sender ) ) return;
                 String key = mWatchers[(FileSystemWatcher)sender];
 
                 // Clear it

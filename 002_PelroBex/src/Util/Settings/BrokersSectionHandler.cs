@@ -71,11 +71,12 @@ namespace PelroBex.Util.Settings {
 
 					if (brokerClassBrokerName == null) brokerClassBrokerName = "Default";
 					// Broker class name comes from the provided type: "A.B.Item, Lib" gives
-					// "A.B.ItemBroker, Lib" (assembly keeps its leading space).
+					// "A.B.ItemBroker, Lib" (assembly keeps its leading space); the last dot is
+					// looked for in the type name, as the assembly name may hold dots too.
 					if (brokerClassName == null && providedClass != null) {
-						int lastSpot = providedClass.LastIndexOf('.');
+						int lastSpot = providedClass.Split(',')[0].LastIndexOf('.');
 						string @namespace = providedClass.Substring(0, lastSpot + 1);
-						string className = providedClass.Substring(providedClass.LastIndexOf('.') + 1);
+						string className = providedClass.Substring(providedClass.Split(',')[0].LastIndexOf('.') + 1);
 						string baseClassName = className.Split(',')[0];
 						string remainder = "Broker,";
 						string assembly = providedClass.Split(',')[1];
@@ -88,7 +89,7 @@ namespace PelroBex.Util.Settings {
 
 					// Table defaults to the type name with its first letter lowercased, e.g.
 					// "A.B.Item, Lib" gives "item".
-					string tableName = providedClass != null ? StringHelper.LowercaseFirstLetter(providedClass.Substring(providedClass.LastIndexOf('.') + 1).Split(',')[0]) : "unmappedTableName";
+					string tableName = providedClass != null ? StringHelper.LowercaseFirstLetter(providedClass.Substring(providedClass.Split(',')[0].LastIndexOf('.') + 1).Split(',')[0]) : "unmappedTableName";
 
 					foreach (XmlNode node in factoryNode.ChildNodes) {
 						if (node.Name == "#comment" || node.Name == "#text") continue;

@@ -115,10 +115,9 @@ namespace PelroBex.Util.Settings {
 			}
 			else {
 				string externalFileName = elementAttribute.Value;
-				// GetDirectoryName of "conf\\a.config" is "conf", and Combine then gives
-				// "conf\\conf\\a.config"; for a bare name the directory is empty and the name
-				// stands alone.
-				string externalFilePath = Path.GetDirectoryName(externalFileName);
+				// The name is relative to the configuration file's folder, as ConfigurationManager
+				// reads it: "conf/a.config" beside "/app/web.config" is "/app/conf/a.config".
+				string externalFilePath = Path.GetDirectoryName(new Uri(xmlDoc.BaseURI).LocalPath);
 				string mergeFile = Path.Combine(externalFilePath, externalFileName);
 
 				XmlDocument externalXmlDoc = new XmlDocument();

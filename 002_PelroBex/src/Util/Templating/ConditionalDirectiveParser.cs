@@ -223,9 +223,8 @@
           if( wordQuotedStart )
             value = value.Trim( '"' );
 
-          // Add throws on a repeated name, and that ArgumentException reaches the caller outside
-          // the error handling below.
-          potentialArguments.Add( name, value );
+          // A repeated name takes the later value.
+          potentialArguments[ name ] = value;
         }
 
         return ParseDirective( directive, potentialArguments, include, includeStart );

@@ -28,7 +28,7 @@ namespace PelroBex.Data.Search.MySql {
 		}
 
 		/// <summary>
-		/// A full-text relevance filter. When unbound, the raw value is inlined into the SQL.
+		/// A full-text relevance filter. Its text is always bound (see Bound).
 		/// </summary>
 		public override string GetTermAsDelimiter(int i) {
 			return "MATCH(" + mIdentifier + ") AGAINST(" + (Bound ? "?" : NormalisedValue) + ") > " + mRelevancy;

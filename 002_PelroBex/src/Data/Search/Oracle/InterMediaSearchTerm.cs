@@ -171,7 +171,7 @@ namespace PelroBex.Data.Search.Oracle
 			if ( mayContain.Count > 0 )
 			{
 				for( int i = 0; i < mayContain.Count; i++ )
-					buff.Append( "?{" + ( UnmarkPhrases( "" + mayContain[i] ) ) + "}" );
+					buff.Append( ( buff.Length > 0 ? "|{" : "{" ) + ( UnmarkPhrases( "" + mayContain[i] ) ) + "}" );
 			}
 
 			// Cannot search for a negative by its self

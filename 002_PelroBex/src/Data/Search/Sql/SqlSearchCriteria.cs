@@ -27,17 +27,9 @@ namespace PelroBex.Data.Search.Sql {
 			int loop = 0;
 			
 			foreach( SearchTerm current in mTerms ) {
-				// A term without a value adds no clause, but still closes the groups left open
-				// when its groups differ from the previous term's.
-				if (current.NormalisedValue == null) {
-					if (!first && current.OrGroup[0] != last[0] && current.OrGroup[1] != last[1]) {
-						nested -= 2;
-						result.Append( "))" );
-					} else if (!first && (current.OrGroup[0] != last[0] || current.OrGroup[1] != last[1])) {
-						nested--;
-						result.Append( ')' );
-					}
-				} else {
+				// A term without a value (a sort term) adds no clause and leaves the groups as the
+				// previous valued term left them.
+				if (current.NormalisedValue != null) {
 					if (first && current.OrGroup[1] == -1) {
 						nested++;
 						result.Append('(');
@@ -63,9 +55,9 @@ namespace PelroBex.Data.Search.Sql {
 					// use up their number.
 					result.Append( current.GetTermAsDelimiter( Array.IndexOf( mTerms, current ) + 1 ) );
 					first = false;
+					last = current.OrGroup;
 				}
 				
-				last = current.OrGroup;
 				// After the last term, one closing parenthesis per open level balances everything
 				// opened above.
 				if (++loop == mTerms.Length) {
@@ -105,20 +97,29 @@ namespace PelroBex.Data.Search.Sql {
 			
 			IDataParameterCollection parameters = statement.Parameters;
 			
-			// Parameters are positional, so they follow mTerms order; valueless, unbound, IsNull
-			// and LiteralStatement terms add none.
+			// Parameters are positional, so they follow mTerms order; valueless, unbound, IsNull,
+			// IsNotNull and LiteralStatement terms add none.
 			while ( terms.MoveNext() ) {
 				if ( (current = ( (SearchTerm)terms.Current )).NormalisedValue != null ) {
-					if ( current.Bound && current.MatchType != MatchType.IsNull && current.MatchType != MatchType.LiteralStatement ) {
-						parameters.Add( current.NormalisedValue );
+					if ( current.RendersBind ) {
+						parameters.Add( CreateParameter( statement, current.NormalisedValue ) );
 					}
 				}
 			}
 			
 			// Page limits go last, upper bound first: page 3 at 20 per page gives 60, then 40;
 			// page 1 gives 20 and 0.
-			parameters.Add( this.GetPageNumber() * this.GetResultsPerPage() );
-			parameters.Add( (this.GetPageNumber()-1) * this.GetResultsPerPage() );
+			parameters.Add( CreateParameter( statement, this.GetPageNumber() * this.GetResultsPerPage() ) );
+			parameters.Add( CreateParameter( statement, (this.GetPageNumber()-1) * this.GetResultsPerPage() ) );
+		}
+
+		/// <summary>
+		/// A parameter the command creates for the value: providers refuse raw values.
+		/// </summary>
+		private static IDbDataParameter CreateParameter( IDbCommand statement, object value ) {
+			IDbDataParameter parameter = statement.CreateParameter();
+			parameter.Value = value;
+			return parameter;
 		}
 		
 		/// <summary>
@@ -128,14 +129,14 @@ namespace PelroBex.Data.Search.Sql {
 		/// <see cref="IDbCommand"/> command containing binding <see cref="IDataParameterCollection"/>.
 		/// </param>
 		/// <param name="column">
-		/// <see cref="Int32"/> position of <see cref="IDbDataParameter"/> to be bound.
+		/// <see cref="Int32"/> zero based position of <see cref="IDbDataParameter"/> to be bound.
 		/// </param>
 		/// <param name="date">
 		/// <see cref="DateTime"/> value to be bound.
 		/// </param>
 		public void SetDate( IDbCommand statement, int column, DateTime date ) {
 			IDataParameterCollection parameters = statement.Parameters;
-			parameters.Add( date );
+			parameters.Insert( column, CreateParameter( statement, date ) );
 		}
 	}
 }

@@ -224,7 +224,7 @@ namespace PelroBex.Data.Search.Sql
 				return mIdentifier;
 			}
 			
-			// The value is inserted unquoted when not Bound, e.g. "age >= 18". The MatchType enum
+			// A number is inserted unquoted when not Bound, e.g. "age >= 18". The MatchType enum
 			// order must match MATCH_TYPES.
 			return mIdentifier + ' ' + MATCH_TYPES[(int)mMatchType] + ' ' + (Bound ? "?" : NormalisedValue);
 		}

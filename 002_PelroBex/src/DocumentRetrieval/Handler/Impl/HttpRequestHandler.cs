@@ -63,9 +63,11 @@ namespace PelroBex.DocumentRetrieval.Handler.Impl
 		/// </summary>
 		public override void HandleRequest()
 		{
-			// The request is read and parsed before the try block, so a failure while parsing
-			// skips CloseRequest.
-			RobustHttpRequest request = HttpHelper.HandleRequest(mClient.GetStream());
+			// The request is read and parsed before the try block; a failure while parsing closes
+			// the request before it goes on to the listener thread.
+			RobustHttpRequest request;
+			try { request = HttpHelper.HandleRequest(mClient.GetStream()); }
+			catch { CloseRequest(); throw; }
 			try
 			{
 				// Process the request

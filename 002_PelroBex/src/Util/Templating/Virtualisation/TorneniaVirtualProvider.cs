@@ -48,9 +48,9 @@ namespace PelroBex.Util.Templating.Virtualisation
         }
         private Stream GetFileStream(string path)
         {
-        	// Cuts by prefix length only, so the path must be rooted and begin with the folder:
-        	// "/tornenia/a.ascx" gives "a.ascx".
-        	string docPath = path.Substring(DOCUMENT_ROOT.Length);
+        	// Cuts the folder off the app-relative form, as IsPathVirtual matched it:
+        	// "/tornenia/a.ascx", "~/tornenia/a.ascx" and "/app/tornenia/a.ascx" give "a.ascx".
+        	string docPath = VirtualPathUtility.ToAppRelative(path).Substring(DOCUMENT_ROOT.Length + 1);
             return mSource.GetDocument(("resource://GalnoMex/PelroBex.Resources.WebControls." + docPath).ToCharArray()).Render(null);
         }
 
