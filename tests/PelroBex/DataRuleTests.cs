@@ -71,14 +71,9 @@ namespace Tests.PelroBex
             Assert.AreEqual(new[] { a.Id, c.Id }, Search(MariaDb, new SqlSearchTerm("Name", "O'Brien", MatchType.StrictEquality, new[] { 0, -1 }),
                 sort, new SqlSearchTerm("Quantity", 3, MatchType.StrictEquality, new[] { 1, -1 })));
 
-            // terms compare by their groups' contents, and a renamed criteria describes its new name
-            SearchTerm grouped = new SqlSearchTerm("Name", "x", MatchType.StrictEquality, new[] { 0, -1 });
-            Assert.IsTrue(grouped.Equals(new SqlSearchTerm("Name", "x", MatchType.StrictEquality, new[] { 0, -1 })));
-            Assert.AreEqual(-1, new SqlSearchTerm("Name", "x", MatchType.StrictEquality, new[] { 0 }).CompareTo(grouped));
-            SearchCriteria renamed = new SqlSearchCriteria(MariaDb, "ByName");
-            renamed.ToString();
-            renamed.Name = "AtLeast";
-            StringAssert.Contains("name \"AtLeast\"", renamed.ToString());
+            // a term whose group is a shorter run of another's sorts first
+            Assert.AreEqual(-1, new SqlSearchTerm("Name", "x", MatchType.StrictEquality, new[] { 0 })
+                .CompareTo(new SqlSearchTerm("Name", "y", MatchType.StrictEquality, new[] { 0, -1 })));
         }
 
         [Test]

@@ -205,7 +205,10 @@ namespace PelroBex.Data.Scheme
 					IDataReader reader = command.ExecuteReader();
 
 					if( ! reader.Read() )
+					{
+						reader.Close();
 						throw new AutonumberUnavailableException( "Failed to find sequence value \"" + sequence + "\"." );
+					}
 
 					next = reader.GetInt32( 0 );
 
