@@ -123,6 +123,8 @@ namespace Tests.PelroBex
             Assert.AreEqual(2, page.Split(new[] { "<p>an included fragment</p>" }, StringSplitOptions.None).Length - 1);
             StringAssert.Contains("[CDP Error: FileDirective reported bad arguments \"a file argument is required\"]", page);
             StringAssert.Contains("[CDP Error: Couldn't load NothingDirective", page);
+            // a name given twice takes the later value
+            StringAssert.Contains("[CDP Error: Couldn't load NothingDirective", global::PelroBex.Util.Templating.ConditionalDirectiveParser.Parse("<!-- cdp:Nothing file=\"x\" file=\"y\" -->"));
         }
 
         [Test]
