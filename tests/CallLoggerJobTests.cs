@@ -33,10 +33,15 @@ namespace Tests
 
         private static void ImportStandardLog()
         {
+            ImportLog("StdRecord.20130705120000", Support.StandardLog);
+        }
+
+        private static void ImportLog(string name, params string[] lines)
+        {
             CallParser cp = CallParser.Instance();
             cp.ActiveConnection = Support.Connection();
             cp.DateFormat = null;
-            cp.ParseFile(Support.WriteLog("StdRecord.20130705120000", Support.StandardLog));
+            cp.ParseFile(Support.WriteLog(name, lines));
             cp.ActiveConnection.Close();
         }
 
@@ -396,11 +401,7 @@ namespace Tests
         public void B11_DisplayReportWithADatabaseSetAfterStartCountsTodaysCallsInTheLast30Days()
         {
             Settings settings = Support.Fresh();
-            CallParser cp = CallParser.Instance();
-            cp.ActiveConnection = Support.Connection();
-            cp.DateFormat = null;
-            cp.ParseFile(Support.WriteLog("StdRecord." + DateTime.Today.ToString("yyyyMMdd") + "000000", "---------- " + DateTime.Today.ToString("dd/MM/yy") + " ----------", "001 00:00:01 LINE = 001 STN = 221 IN  00:00:12 00:02:30 CLID 5551234"));
-            cp.ActiveConnection.Close();
+            ImportLog("StdRecord." + DateTime.Today.ToString("yyyyMMdd") + "000000", "---------- " + DateTime.Today.ToString("dd/MM/yy") + " ----------", "001 00:00:01 LINE = 001 STN = 221 IN  00:00:12 00:02:30 CLID 5551234");
             string database = settings.DatabasePath;
             settings.DatabasePath = "n/a";
             frmMain main = MainForm(settings);
